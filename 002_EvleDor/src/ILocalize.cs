@@ -1,0 +1,13 @@
+using System.Globalization;
+
+namespace EvleDor
+{
+    /// <summary>
+    /// Platform hook for reading and applying the UI culture.
+    /// </summary>
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+        void SetLocale();
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvleDor
+{
+    /// <summary>
+    /// Selects which subset of recipes a list shows.
+    /// </summary>
+    public enum RecipeFilter
+    {
+        All, MyDownload, MyFavorites, MyCreations
+    }
+}
