@@ -1406,6 +1406,15 @@ namespace EvleDor.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to l&apos;autorisation Bluetooth doit être accordée dans les paramètres.
+        /// </summary>
+        public static string PermissionBluetoothDeniedMessage {
+            get {
+                return ResourceManager.GetString("PermissionBluetoothDeniedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Assistance technique et SAV.
         /// </summary>
         public static string AboutSupport {

@@ -1,0 +1,36 @@
+// Stand-in for Mono.Android's Java.Lang, Java.Util and Org.Json namespaces: only the members the app names.
+using System;
+
+namespace Java.Lang
+{
+    public class Object : IDisposable
+    {
+        public void UnregisterFromRuntime() { }
+
+        public void Dispose() { }
+    }
+}
+
+namespace Java.Util
+{
+    /// <summary>A 128-bit id compared by value, as Java's UUID is.</summary>
+    public sealed class UUID : Java.Lang.Object
+    {
+        readonly Guid value;
+
+        UUID(Guid value) { this.value = value; }
+
+        public static UUID FromString(string name) => new UUID(Guid.Parse(name));
+
+        public override bool Equals(object obj) => obj is UUID other && other.value == value;
+
+        public override int GetHashCode() => value.GetHashCode();
+
+        public override string ToString() => value.ToString();
+    }
+}
+
+namespace Org.Json
+{
+    public class JSONException : Exception { }
+}
