@@ -1,6 +1,5 @@
 using EvleDor.Helpers;
 using EvleDor.Resx;
-using EvleDor.Views;
 using MvvmHelpers;
 using SQLite;
 using System;

@@ -1,6 +1,5 @@
 using EvleDor.Helpers;
 using EvleDor.Resx;
-using EvleDor.Services;
 using MvvmHelpers;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

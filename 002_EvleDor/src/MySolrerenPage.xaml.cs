@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using EvleDor.Controls;
 
 namespace EvleDor
 {
@@ -42,11 +41,11 @@ namespace EvleDor
 			// reacts to "machinescan".
 			MessagingCenter.Subscribe<MessageBroadcaster>(this, "machinescan", (m) =>
 			{
-				var scannerVm = sc.BindingContext as EvleDor.Core.ViewModels.ScannerViewModel;
+				var scannerVm = sc.BindingContext as ScannerViewModel;
 				scannerVm.ConnectToDeviceCommand();
 			});
 
-            var vm = sc.BindingContext as EvleDor.Core.ViewModels.ScannerViewModel;
+            var vm = sc.BindingContext as ScannerViewModel;
             vm.Refresh();
 
 			ctrlSolreRen.OnAppearing();
@@ -68,7 +67,7 @@ namespace EvleDor
         {
             if (sc.IsVisible)
             {
-                var vm = sc.BindingContext as EvleDor.Core.ViewModels.ScannerViewModel;
+                var vm = sc.BindingContext as ScannerViewModel;
                 vm.CancelCommand.Execute(null);
 
                 return true;

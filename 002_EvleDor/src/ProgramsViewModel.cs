@@ -1,7 +1,5 @@
 using EvleDor.Helpers;
 using EvleDor.Resx;
-using EvleDor.Services;
-using EvleDor.Views;
 using MvvmHelpers;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -31,8 +29,7 @@ namespace EvleDor
             {
                 if (value != null)
                 {
-                    // A pick is rejected unless the machine is connected and idle in the Wait
-                    // state.
+                    // A pick is rejected unless the machine is connected and stopped.
                     if (BleDeviceService.CurrentConnectionState != ConnectionState.Connected)
                     {
                         // The alert is not awaited, so the setter returns while the dialog is
@@ -43,7 +40,7 @@ namespace EvleDor
                         return;
                     }
 
-                    if (SmartCookService.Status != SmartCookStatus.Wait)
+                    if (SmartCookService.Status != MachineStatus.Stop)
                     {
                         DialogHelper.AlertAsync(AppResources.MessageMachineIsRunning, AppResources.MessageErrorTitle, Application.Current.MainPage.Navigation);
                         OnPropertyChanged(nameof(SelectedProgram));

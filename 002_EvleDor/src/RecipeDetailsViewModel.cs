@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Plugin.CurrentActivity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using EvleDor.Services.Ble;
 using System.Linq;
 
 namespace EvleDor
@@ -86,7 +85,7 @@ namespace EvleDor
 
             // Only coded recipes are blocked, and only while a machine is connected and not idle;
             // other recipes start regardless of machine state.
-            if (_recipe.CodedRecipe && BleDeviceService.CurrentConnectionState == ConnectionState.Connected && SmartCookService.Status != State.Idle)
+            if (_recipe.CodedRecipe && BleDeviceService.CurrentConnectionState == ConnectionState.Connected && SmartCookService.Status != MachineStatus.Stop)
             {
                 await DialogHelper.AlertAsync(AppResources.MessageMachineIsRunning, AppResources.MessageErrorTitle, Application.Current.MainPage.Navigation);
                 return;

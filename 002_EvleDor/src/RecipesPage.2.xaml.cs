@@ -3,7 +3,6 @@ using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using EvleDor.Core.ViewModels;
 using FormsToolkit;
 
 namespace EvleDor

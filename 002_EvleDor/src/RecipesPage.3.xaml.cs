@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using FFImageLoading.Forms;
 using Plugin.Settings;
 
-using EvleDor.Core;
-using EvleDor.Core.Views;
 
 using FormsToolkit;
 

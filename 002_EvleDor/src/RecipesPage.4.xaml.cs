@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using EvleDor.Models;
 using Plugin.CurrentActivity;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;

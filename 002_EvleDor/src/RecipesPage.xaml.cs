@@ -1,4 +1,3 @@
-using EvleDor.Core.Models;
 
 using System;
 using System.Collections.Generic;

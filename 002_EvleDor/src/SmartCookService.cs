@@ -1,6 +1,4 @@
 using EvleDor.Resx;
-using EvleDor.ViewModels;
-using EvleDor.Views;
 using MvvmHelpers;
 
 using System;

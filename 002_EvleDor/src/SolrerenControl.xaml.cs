@@ -1,4 +1,3 @@
-using SmartWash.ModBus;
 using System;
 using System.Collections.Generic;
 using System.Linq;

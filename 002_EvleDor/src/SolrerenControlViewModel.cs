@@ -1,10 +1,8 @@
-using EvleDor.Core;
 using EvleDor.Resx;
 using MvvmHelpers;
 using System;
 using Xamarin.Forms;
 using System.Linq;
-using EvleDor.Core.Models;
 using EvleDor.Helpers;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;

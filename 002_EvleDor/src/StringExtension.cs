@@ -1,5 +1,4 @@
 using EvleDor;
-using EvleDor.Views;
 using System.Collections.Generic;
 
 namespace EvleDor

@@ -167,4 +167,52 @@ namespace EvleDor
 		[JsonProperty("Profile")]
 		public WPProfile Profile { get; set; }
 	}
+
+	/// <summary>
+	/// The profile in login and registration replies; the data service maps it to UserProfile.
+	/// </summary>
+	public class WPProfile
+	{
+		[JsonProperty("UserId")]
+		public string UserId { get; set; }
+
+		[JsonProperty("FirstName")]
+		public string FirstName { get; set; }
+
+		[JsonProperty("LastName")]
+		public string LastName { get; set; }
+
+		[JsonProperty("DisplayName")]
+		public string DisplayName { get; set; }
+
+		[JsonProperty("Location")]
+		public string Location { get; set; }
+
+		[JsonProperty("City")]
+		public string City { get; set; }
+
+		[JsonProperty("Country")]
+		public string Country { get; set; }
+
+		[JsonProperty("FamilySize")]
+		public int FamilySize { get; set; }
+
+		[JsonProperty("Gender")]
+		public int Gender { get; set; }
+
+		[JsonProperty("Birthday")]
+		public string Birthday { get; set; }
+
+		[JsonProperty("ProfilePicture")]
+		public string ProfilePicture { get; set; }
+
+		[JsonProperty("Machine_SN")]
+		public string Machine_SN { get; set; }
+
+		[JsonProperty("PhoneNumber")]
+		public string PhoneNumber { get; set; }
+
+		[JsonProperty("Product")]
+		public string Product { get; set; }
+	}
 }
