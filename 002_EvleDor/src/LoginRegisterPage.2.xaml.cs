@@ -22,38 +22,14 @@ namespace EvleDor
         private Entry txtFamilySize;
         private Entry txtLocation;
 
-        public LoginRegisterPage()
-		{
-			InitializeComponent();
-			On<iOS>().SetUseSafeArea(true);
-		}
-
-        internal void Handle_Focused(object sender, FocusEventArgs e)
-        {
-            (BindingContext as LoginRegisterPageModel).ShowDatePicker();
-            // The birthday entry only shows text; focusing it opens the invisible date picker, and
-            // the focus call is queued on the main thread so it runs after the current focus event
-            // finishes.
-            pickerBDay.Dispatcher.BeginInvokeOnMainThread(() => pickerBDay.Focus());
-        }
-
-        internal void Handle_FamilySizeFocused(object sender, FocusEventArgs e)
-        {
-            (BindingContext as LoginRegisterPageModel).IsFamilyTitleColorFocused = true;
-            (BindingContext as LoginRegisterPageModel).ShowPickerFamilySize();
-            // Same pattern as the birthday field: the hidden picker sits in the same cell under
-            // the entry and takes focus once this event returns.
-            pickerFamilySize.Dispatcher.BeginInvokeOnMainThread(() => pickerFamilySize.Focus());
-        }
-
         /// <summary>
         /// Built in code, so every named binding path must exist on the page model; a misspelled
         /// path fails silently and leaves the view empty.
         /// </summary>
         private void InitializeComponent()
         {
-            SetBinding(IsBusyProperty, "IsBusy");
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(IsBusyProperty, "IsBusy");
+            this.SetBinding(TitleProperty, "Title");
             On<iOS>().SetUseSafeArea(true);
 
             var rootGrid = new Grid();

@@ -7,6 +7,11 @@ namespace EvleDor
         private sealed partial class cc
         {
             /// <summary>
+            /// The elements above the template, nearest first, whose resources it may use.
+            /// </summary>
+            internal object[] parentValues;
+
+            /// <summary>
             /// Searches the parent chain in order, nearest first, so a page-level resource
             /// overrides one of the same key defined on the application.
             /// </summary>
@@ -14,9 +19,7 @@ namespace EvleDor
             {
                 foreach (var parent in parentValues)
                 {
-                    // IsResourcesCreated is checked before Resources so the lookup does not create
-                    // an empty dictionary on every parent that has none.
-                    if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var value))
+                    if (parent is VisualElement element && element.Resources.TryGetValue(key, out var value))
                         return value;
                     if (parent is ResourceDictionary dictionary && dictionary.TryGetValue(key, out var dictionaryValue))
                         return dictionaryValue;

@@ -25,6 +25,18 @@ namespace EvleDor
             BindingContext = vm = new RecipeDetailsViewModel(recipe);
             InitializeComponent();
 
+            lstIngredients.ItemTemplate = CreateIngredientTemplate();
+            lstOperations.ItemTemplate = CreateRecipeStepTemplate();
+            lstComments.ItemTemplate = new DataTemplate(new cc { parentValues = new object[] { this } }.LoadDataTemplate);
+
+            // Until the steps are downloaded, the toolbar offers the download; CommandDownload
+            // removes the item once it succeeds.
+            if (!vm.IsDownloaded)
+            {
+                downloadItem = new ToolbarItem { IconImageSource = "ic_recipe_mydownload.png", Command = CommandDownload };
+                ToolbarItems.Add(downloadItem);
+            }
+
             sc = new ScannerControl()
             {
                 HorizontalOptions = LayoutOptions.Center,
@@ -146,7 +158,7 @@ namespace EvleDor
             base.OnDisappearing();
 
             if (solreren != null)
-                solreren.OnAppearing();
+                solreren.OnDisappearing();
 
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "machinescan");
         }

@@ -13,10 +13,8 @@ namespace EvleDor
         /// Page for browsing recipes. Every binding path below resolves against the BindingContext
         /// assigned from outside, so renaming a view-model property breaks its binding silently.
         /// </summary>
-        public RecipesPage() : base()
-        {
-            InitializeComponent();
-        }
+        Grid grdMain;
+        StackLayout stCategories;
 
         /// <summary>
         /// Children share grid cells and draw in the order they are added. The busy overlay
@@ -24,8 +22,8 @@ namespace EvleDor
         /// </summary>
         private void InitializeComponent()
         {
-            SetBinding(TitleProperty, "Title");
-            SetBinding(IsBusyProperty, "IsBusy");
+            this.SetBinding(TitleProperty, "Title");
+            this.SetBinding(IsBusyProperty, "IsBusy");
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
 
             var searchItem = new ToolbarItem
@@ -105,7 +103,7 @@ namespace EvleDor
             Grid.SetRow(recipesView, 1);
             recipesView.Margin = new Thickness(5, 0);
             recipesView.SetBinding(ItemsView.ItemsSourceProperty, "Recipes");
-            recipesView.ItemTemplate = new DataTemplate(LoadRecipeTemplate);
+            recipesView.ItemTemplate = CreateRecipeItemTemplate();
             grdMain.Children.Add(recipesView);
 
             var tabBar = new Grid
