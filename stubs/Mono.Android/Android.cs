@@ -1,7 +1,12 @@
-// Stand-in for Mono.Android's Android.Runtime, Android.Graphics, Android.OS, Android.Content, Android.App and
-// Android.Locations namespaces: only the members the app names.
+// Stand-in for Mono.Android's Android.Runtime, Android.OS, Android.Content, Android.App and Android.Locations
+// namespaces: the members the app names, behaving as Android does for an app that runs alone on the device.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Android.OS;
 
 namespace Android.Runtime
 {
@@ -9,11 +14,6 @@ namespace Android.Runtime
     {
         public static void UpdateIdValues() { }
     }
-}
-
-namespace Android.Graphics
-{
-    public class Typeface : Java.Lang.Object { }
 }
 
 namespace Android.OS
@@ -41,6 +41,19 @@ namespace Android.OS
     public class Bundle : Java.Lang.Object { }
 }
 
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string BluetoothScan = "android.permission.BLUETOOTH_SCAN";
+            public const string BluetoothConnect = "android.permission.BLUETOOTH_CONNECT";
+        }
+    }
+}
+
 namespace Android.Content
 {
     [Flags]
@@ -56,27 +69,55 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; private set; }
 
-        public Intent PutExtra(string name, Android.OS.IParcelable value) { Extras[name] = value; return this; }
+        public Intent PutExtra(string name, IParcelable value) { Extras[name] = value; return this; }
 
         public Intent PutExtra(string name, int value) { Extras[name] = value; return this; }
 
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
     }
 
+    /// <summary>
+    /// The app's context. Its package is the one in the AndroidManifest.xml that the app carries.
+    /// </summary>
     public class Context : Java.Lang.Object
     {
-        public virtual string PackageName => "EvleDor";
+        public const string NotificationService = "notification";
 
-        public virtual PM.PackageManager PackageManager => new PM.PackageManager();
+        public virtual string PackageName => PM.PackageManager.Manifest?.Attribute("package")?.Value;
 
-        public virtual Java.Lang.Object GetSystemService(string name) => null;
+        public virtual PM.PackageManager PackageManager { get; } = new PM.PackageManager();
 
-        public virtual void StartActivity(Intent intent) { }
+        public virtual Java.Lang.Object GetSystemService(string name)
+        {
+            switch (name)
+            {
+                case "bluetooth": return Bluetooth.SimulatedMachine.Current.Manager;
+                case "location": return Locations.LocationManager.Instance;
+                case NotificationService: return App.NotificationManager.Instance;
+                default: return null;
+            }
+        }
+
+        /// <summary>
+        /// Intents the app asked the system to start, newest last.
+        /// </summary>
+        public static List<Intent> StartedIntents { get; } = new List<Intent>();
+
+        public virtual void StartActivity(Intent intent)
+        {
+            lock (StartedIntents)
+                StartedIntents.Add(intent);
+            // The user accepts the request to switch Bluetooth on.
+            if (intent.Action == Bluetooth.BluetoothAdapter.ActionRequestEnable)
+                Bluetooth.SimulatedMachine.Current.AdapterState = Bluetooth.State.On;
+        }
     }
 }
 
 namespace Android.Content.PM
 {
+    public enum Permission { Denied = -1, Granted = 0 }
+
     [Flags]
     public enum PackageInfoFlags { MetaData = 128 }
 
@@ -88,20 +129,171 @@ namespace Android.Content.PM
 
     public class PackageManager : Java.Lang.Object
     {
-        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { VersionCode = 1, VersionName = "1.0" };
+        static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
+
+        /// <summary>
+        /// The AndroidManifest.xml embedded in a loaded assembly, as the installed package's.
+        /// </summary>
+        internal static XElement Manifest
+        {
+            get
+            {
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+                {
+                    using (var stream = assembly.GetManifestResourceStream("AndroidManifest.xml"))
+                        if (stream != null)
+                            return XElement.Load(stream);
+                }
+                return null;
+            }
+        }
+
+        public class NameNotFoundException : Exception { }
+
+        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            var manifest = Manifest;
+            if (manifest == null || manifest.Attribute("package")?.Value != packageName)
+                throw new NameNotFoundException();
+            return new PackageInfo
+            {
+                VersionCode = int.Parse(manifest.Attribute(android + "versionCode")?.Value ?? "0"),
+                VersionName = manifest.Attribute(android + "versionName")?.Value
+            };
+        }
     }
 }
 
 namespace Android.App
 {
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public bool MainLauncher { get; set; }
+        public string Label { get; set; }
+    }
+
+    /// <summary>
+    /// An activity. The system (the launcher, or a test) drives its lifecycle through the
+    /// Perform methods, on the main thread.
+    /// </summary>
     public class Activity : Android.Content.Context
     {
-        public virtual void RunOnUiThread(Action action) => action();
+        /// <summary>What the user answers to a permission request; a test may set Denied.</summary>
+        public static Android.Content.PM.Permission PermissionAnswer { get; set; } = Android.Content.PM.Permission.Granted;
+
+        public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+        public void PerformStart() => OnStart();
+        public void PerformResume() => OnResume();
+        public void PerformPause() => OnPause();
+        public void PerformStop() => OnStop();
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+
+        public virtual void RunOnUiThread(Action action)
+        {
+            if (Looper.MainLooper.IsCurrentThread)
+                action();
+            else
+                Looper.MainLooper.Post(action);
+        }
+
+        public void RequestPermissions(string[] permissions, int requestCode)
+        {
+            var answers = permissions.Select(p => PermissionAnswer).ToArray();
+            Looper.MainLooper.Post(() => OnRequestPermissionsResult(requestCode, permissions, answers));
+        }
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
     }
 
     public class Application : Android.Content.Context
     {
-        public static Android.Content.Context Context { get; set; } = new Android.Content.Context();
+        public static Android.Content.Context Context { get; } = new Android.Content.Context();
+    }
+
+    /// <summary>
+    /// The notifications posted by the app, as the status bar would show them.
+    /// </summary>
+    public class NotificationManager : Java.Lang.Object
+    {
+        internal static NotificationManager Instance { get; } = new NotificationManager();
+
+        readonly Dictionary<int, Notification> posted = new Dictionary<int, Notification>();
+
+        public IReadOnlyList<Notification> Posted
+        {
+            get { lock (posted) return posted.Values.ToList(); }
+        }
+
+        public bool AreNotificationsEnabled() => true;
+
+        public void Notify(int id, Notification notification)
+        {
+            lock (posted) posted[id] = notification;
+        }
+
+        public void CancelAll()
+        {
+            lock (posted) posted.Clear();
+        }
+    }
+
+    public class Notification : Java.Lang.Object
+    {
+        public string Title { get; private set; }
+        public string SubText { get; private set; }
+        public string Text { get; private set; }
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly Notification notification = new Notification();
+
+            public Builder(Android.Content.Context context) { }
+
+            public Builder SetContentTitle(string title) { notification.Title = title; return this; }
+            public Builder SetSubText(string text) { notification.SubText = text; return this; }
+            public Builder SetContentText(string text) { notification.Text = text; return this; }
+            public Builder SetAutoCancel(bool autoCancel) { return this; }
+            public Notification Build() => notification;
+        }
+    }
+}
+
+namespace Android.Media
+{
+    public enum RingtoneType { Alarm = 4 }
+
+    public class Ringtone : Java.Lang.Object
+    {
+        public bool IsPlaying { get; private set; }
+        public void Play() => IsPlaying = true;
+        public void Stop() => IsPlaying = false;
+    }
+
+    public static class RingtoneManager
+    {
+        static readonly Ringtone alarm = new Ringtone();
+
+        public static Android.Net.Uri GetDefaultUri(RingtoneType type) => new Android.Net.Uri("content://settings/system/alarm_alert");
+
+        public static Ringtone GetRingtone(Android.Content.Context context, Android.Net.Uri uri) => alarm;
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        readonly string text;
+
+        public Uri(string text) { this.text = text; }
+
+        public override string ToString() => text;
     }
 }
 
@@ -109,6 +301,8 @@ namespace Android.Locations
 {
     public class LocationManager : Java.Lang.Object
     {
+        internal static LocationManager Instance { get; } = new LocationManager();
+
         public virtual bool IsProviderEnabled(string provider) => true;
     }
 }

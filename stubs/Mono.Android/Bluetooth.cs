@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.Bluetooth and Android.Bluetooth.LE namespaces: only the members the app names.
+// Stand-in for Mono.Android's Android.Bluetooth and Android.Bluetooth.LE namespaces: the members the app names. The
+// objects the system hands out are the simulated ones of SimulatedMachine.cs.
 using System.Collections.Generic;
 using Android.Content;
 using Android.OS;

@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Java.Lang, Java.Util and Org.Json namespaces: only the members the app names.
 using System;
+using System.Globalization;
 
 namespace Java.Lang
 {
@@ -27,6 +28,18 @@ namespace Java.Util
         public override int GetHashCode() => value.GetHashCode();
 
         public override string ToString() => value.ToString();
+    }
+
+    /// <summary>The device's locale: this machine's UI culture.</summary>
+    public sealed class Locale : Java.Lang.Object
+    {
+        readonly CultureInfo culture;
+
+        Locale(CultureInfo culture) { this.culture = culture; }
+
+        public static Locale Default => new Locale(CultureInfo.CurrentUICulture);
+
+        public string ToLanguageTag() => string.IsNullOrEmpty(culture.Name) ? "und" : culture.Name;
     }
 }
 

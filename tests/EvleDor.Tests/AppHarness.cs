@@ -1,0 +1,167 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Activity = Android.App.Activity;
+using ActivityAttribute = Android.App.ActivityAttribute;
+using Android.OS;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EvleDor.Tests
+{
+    static class TestData
+    {
+        /// <summary>Tests that use settings without starting the app get a data folder of their own too.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("evledor-").FullName);
+    }
+
+    /// <summary>
+    /// The backend stand-in, started once for the test run on a free loopback port; the app's
+    /// data service is pointed at it.
+    /// </summary>
+    static class Backend
+    {
+        static Process process;
+        public static int Port { get; private set; }
+
+        public static void EnsureStarted()
+        {
+            if (process != null && !process.HasExited)
+                return;
+            if (Port == 0)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                Environment.SetEnvironmentVariable("EVLEDOR_BACKEND_URL", $"http://127.0.0.1:{Port}/");
+            }
+            var dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Backend/bin",
+                new DirectoryInfo(AppContext.BaseDirectory).Parent.Name, "net10.0/Backend.dll"));
+            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{Port}") { RedirectStandardOutput = true, UseShellExecute = false });
+            process.BeginOutputReadLine();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
+            using var http = new HttpClient();
+            for (var i = 0; i < 100; i++)
+            {
+                try { http.GetAsync($"http://127.0.0.1:{Port}/categories").Result.EnsureSuccessStatusCode(); return; }
+                catch { System.Threading.Thread.Sleep(100); }
+            }
+            throw new InvalidOperationException("The backend stand-in did not start");
+        }
+
+        public static void Stop()
+        {
+            if (process != null && !process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The app started as the launcher starts it: the MainLauncher activity's lifecycle on the
+    /// main-thread looper, with its own data folder (settings and database) unless one is kept.
+    /// </summary>
+    sealed class RunningApp
+    {
+        static readonly Looper Ui = Looper.MainLooper;
+        Activity activity;
+
+        public static async Task<RunningApp> Start(string dataFolder = null)
+        {
+            Backend.EnsureStarted();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            var running = new RunningApp { DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("evledor-").FullName };
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", running.DataFolder);
+            while (PopupNavigation.Instance.PopupStack.Count > 0)
+                await PopupNavigation.Instance.PopAsync();
+            var type = typeof(App).Assembly.GetTypes().Single(t => (Attribute.GetCustomAttribute(t, typeof(ActivityAttribute)) as ActivityAttribute)?.MainLauncher == true);
+            running.activity = await Ui.InvokeAsync(() =>
+            {
+                var created = (Activity)Activator.CreateInstance(type);
+                created.PerformCreate(null);
+                created.PerformStart();
+                created.PerformResume();
+                return created;
+            });
+            return running;
+        }
+
+        public string DataFolder { get; private set; }
+
+        public App App => (App)Xamarin.Forms.Application.Current;
+
+        /// <summary>The page in front: the top modal page, else the main page's shown page.</summary>
+        public Page Front
+        {
+            get
+            {
+                var page = App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage;
+                if (page is FlyoutPage flyout)
+                    page = flyout.Detail;
+                return page is NavigationPage navigation ? navigation.CurrentPage : page;
+            }
+        }
+
+        public PopupPage Dialog => PopupNavigation.Instance.PopupStack.LastOrDefault();
+
+        public Task<T> OnUi<T>(Func<T> function) => Ui.InvokeAsync(function);
+
+        public Task OnUi(Action action) => Ui.InvokeAsync(action);
+
+        /// <summary>Waits until the condition, read on the main thread, holds.</summary>
+        public async Task Until(Func<bool> condition, string what, int timeoutMs = 15000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!await OnUi(condition))
+            {
+                if (watch.ElapsedMilliseconds > timeoutMs)
+                    throw new TimeoutException("Waited in vain for " + what);
+                await Task.Delay(50);
+            }
+        }
+
+        /// <summary>Runs a command the way a tap on its control does.</summary>
+        public Task Tap(object bindingContext, string command, object parameter = null) => OnUi(() =>
+        {
+            var value = (System.Windows.Input.ICommand)bindingContext.GetType().GetProperty(command).GetValue(bindingContext);
+            value.Execute(parameter);
+        });
+
+        /// <summary>Waits for a dialog and taps its button with that text.</summary>
+        public async Task<string> Answer(string button)
+        {
+            await Until(() => Dialog != null, "a dialog");
+            return await OnUi(() =>
+            {
+                var dialog = Dialog;
+                var text = string.Join(" | ", dialog.Descendants().OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t)));
+                dialog.Descendants().OfType<Button>().First(b => b.Text == button).SendClicked();
+                return text;
+            });
+        }
+
+        public async Task Stop()
+        {
+            await OnUi(() =>
+            {
+                activity.PerformPause();
+                activity.PerformStop();
+            });
+            Assert.Empty(Ui.UncaughtExceptions);
+        }
+    }
+}
