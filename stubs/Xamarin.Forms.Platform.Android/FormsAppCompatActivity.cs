@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: the activity lifecycle drives
 // Application.SendStart, SendSleep and SendResume, and the pages shown (main page, modal pages, a flyout's detail,
-// a navigation page's top page) get their Appearing and Disappearing as a renderer would give them.
+// a navigation page's top page) get their Appearing and Disappearing, and are laid out on the screen, as a renderer
+// would do.
 using System.Linq;
 using Android.OS;
 
@@ -35,23 +36,34 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The page in front: the top modal page, else the main page.</summary>
         Page Top => application?.MainPage == null ? null : application.MainPage.Navigation.ModalStack.LastOrDefault() ?? application.MainPage;
 
-        static void Show(Page page)
+        void Show(Page page)
         {
             if (page == null)
                 return;
             page.SendAppearing();
             if (page is FlyoutPage flyout)
                 flyout.Detail?.SendAppearing();
+            LayOut();
+        }
+
+        /// <summary>Lays the page in front out on the whole screen, as its renderer would.</summary>
+        void LayOut()
+        {
+            var top = Top;
+            if (top == null)
+                return;
+            top.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+            top.ForceLayout();
         }
 
         /// <summary>Containers that appear pass it on when what they show changes.</summary>
-        static void Follow(Page page)
+        void Follow(Page page)
         {
             if (page is FlyoutPage flyout && !flyout.IsSet(FollowedProperty))
             {
                 flyout.SetValue(FollowedProperty, true);
                 flyout.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(FlyoutPage.Detail)) flyout.Detail?.SendDisappearing(); };
-                flyout.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(FlyoutPage.Detail)) flyout.Detail?.SendAppearing(); };
+                flyout.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(FlyoutPage.Detail)) { flyout.Detail?.SendAppearing(); LayOut(); } };
             }
             if (page is NavigationPage navigation && !navigation.IsSet(FollowedProperty))
             {
@@ -64,6 +76,7 @@ namespace Xamarin.Forms.Platform.Android
                     shown?.SendDisappearing();
                     shown = navigation.CurrentPage;
                     shown?.SendAppearing();
+                    LayOut();
                 };
             }
         }

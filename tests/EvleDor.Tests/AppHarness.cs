@@ -118,6 +118,8 @@ namespace EvleDor.Tests
 
         public PopupPage Dialog => PopupNavigation.Instance.PopupStack.LastOrDefault();
 
+        public static string Text(string key) => EvleDor.Resx.AppResources.ResourceManager.GetString(key);
+
         public Task<T> OnUi<T>(Func<T> function) => Ui.InvokeAsync(function);
 
         public Task OnUi(Action action) => Ui.InvokeAsync(action);
@@ -129,10 +131,18 @@ namespace EvleDor.Tests
             while (!await OnUi(condition))
             {
                 if (watch.ElapsedMilliseconds > timeoutMs)
-                    throw new TimeoutException("Waited in vain for " + what);
+                    throw new TimeoutException($"Waited in vain for {what}; in front: {await OnUi(() => Front?.GetType().Name)}; {string.Join("\n", Ui.UncaughtExceptions)}");
                 await Task.Delay(50);
             }
         }
+
+        /// <summary>Types into the entry of the front page that shows that placeholder.</summary>
+        public Task Enter(string placeholder, string text) => OnUi(() =>
+            Front.Descendants().OfType<InputView>().First(e => (e as Entry)?.Placeholder == placeholder || (e as Editor)?.Placeholder == placeholder).Text = text);
+
+        /// <summary>Taps the button of the front page with that text, as a user would.</summary>
+        public Task TapButton(string text) => OnUi(() =>
+            Front.Descendants().OfType<Button>().First(b => b.IsVisible && b.Text?.Trim() == text.Trim()).SendClicked());
 
         /// <summary>Runs a command the way a tap on its control does.</summary>
         public Task Tap(object bindingContext, string command, object parameter = null) => OnUi(() =>
