@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
@@ -6,8 +7,8 @@ namespace EvleDor.Helpers
 {
     /// <summary>
     /// The app's persisted settings, on top of Plugin.Settings key/value storage. Each setter
-    /// writes at once; objects are stored as JSON, so a read gives a snapshot, not a live
-    /// reference. IsConnected mirrors the network state and is not stored.
+    /// writes at once; objects are stored as JSON. IsConnected mirrors the network state and is
+    /// not stored.
     /// </summary>
     public class Settings
     {
@@ -17,18 +18,35 @@ namespace EvleDor.Helpers
 
         static ISettings AppSettings => CrossSettings.Current;
 
+        readonly Dictionary<string, object> objects = new Dictionary<string, object>();
+
+        /// <summary>
+        /// The stored object, read once; later reads give the same instance, so a change made to it
+        /// is saved by assigning it again.
+        /// </summary>
         T GetObject<T>(string key) where T : class
         {
-            var json = AppSettings.GetValueOrDefault(key, string.Empty);
-            return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<T>(json);
+            lock (objects)
+            {
+                if (!objects.TryGetValue(key, out var value))
+                {
+                    var json = AppSettings.GetValueOrDefault(key, string.Empty);
+                    objects[key] = value = string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<T>(json);
+                }
+                return (T)value;
+            }
         }
 
         void SetObject<T>(string key, T value) where T : class
         {
-            if (value == null)
-                AppSettings.Remove(key);
-            else
-                AppSettings.AddOrUpdateValue(key, JsonConvert.SerializeObject(value));
+            lock (objects)
+            {
+                objects[key] = value;
+                if (value == null)
+                    AppSettings.Remove(key);
+                else
+                    AppSettings.AddOrUpdateValue(key, JsonConvert.SerializeObject(value));
+            }
         }
 
         public bool IsConnected { get; set; }

@@ -47,7 +47,7 @@ namespace Plugin.Media
 
         public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null, CancellationToken token = default)
         {
-            var gallery = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+            var gallery = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.DoNotVerify);
             var newest = Directory.Exists(gallery)
                 ? new DirectoryInfo(gallery).GetFiles().Where(f => imageExtensions.Contains(f.Extension.ToLowerInvariant()))
                     .OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault()

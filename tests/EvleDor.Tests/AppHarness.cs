@@ -22,7 +22,12 @@ namespace EvleDor.Tests
     {
         /// <summary>Tests that use settings without starting the app get a data folder of their own too.</summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Init() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("evledor-").FullName);
+        internal static void Init()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("evledor-").FullName);
+            // The gallery the picture picker reads is this user's Pictures folder.
+            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("evledor-home-").FullName);
+        }
     }
 
     /// <summary>
@@ -60,6 +65,15 @@ namespace EvleDor.Tests
             throw new InvalidOperationException("The backend stand-in did not start");
         }
 
+        /// <summary>An account made on the backend, for tests whose job starts signed in.</summary>
+        public static void Register(string email, string password)
+        {
+            EnsureStarted();
+            using var http = new HttpClient();
+            var body = new StringContent($"{{\"Email\":\"{email}\",\"Password\":\"{password}\",\"Profile\":{{\"FirstName\":\"Test\",\"DisplayName\":\"test\"}}}}", System.Text.Encoding.UTF8, "application/json");
+            http.PostAsync($"http://127.0.0.1:{Port}/auth/register", body).Result.EnsureSuccessStatusCode();
+        }
+
         public static void Stop()
         {
             if (process != null && !process.HasExited)
@@ -86,6 +100,9 @@ namespace EvleDor.Tests
             GC.WaitForPendingFinalizers();
             var running = new RunningApp { DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("evledor-").FullName };
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", running.DataFolder);
+            NewProcess();
+            lock (Ui.UncaughtExceptions)
+                Ui.UncaughtExceptions.Clear();
             while (PopupNavigation.Instance.PopupStack.Count > 0)
                 await PopupNavigation.Instance.PopAsync();
             var type = typeof(App).Assembly.GetTypes().Single(t => (Attribute.GetCustomAttribute(t, typeof(ActivityAttribute)) as ActivityAttribute)?.MainLauncher == true);
@@ -98,6 +115,24 @@ namespace EvleDor.Tests
                 return created;
             });
             return running;
+        }
+
+        /// <summary>
+        /// What a new process of the app starts without: the statics its last run filled, and a
+        /// machine just switched on.
+        /// </summary>
+        static void NewProcess()
+        {
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(EvleDor.Helpers.Settings).GetField("_current", flags).SetValue(null, null);
+            typeof(ScannerViewModel).GetField("_instance", flags).SetValue(null, null);
+            EvleDor.Droid.MainActivity.DeviceConnectPermission = Xamarin.Essentials.PermissionStatus.Unknown;
+            var filter = SearchViewModel.SearchFilter;
+            filter.SearchText = null;
+            filter.IsMinerexOnly = false;
+            foreach (var list in new[] { filter.Product, filter.Ingredient, filter.Course, filter.Cuisine, filter.Calories, filter.SkillLevel, filter.PreparationTime })
+                list.Clear();
+            Android.Bluetooth.SimulatedMachine.Current.Reset();
         }
 
         public string DataFolder { get; private set; }
@@ -163,6 +198,22 @@ namespace EvleDor.Tests
                 return text;
             });
         }
+
+        /// <summary>Signs in from the welcome screen, through the login form.</summary>
+        public async Task SignIn(string email, string password)
+        {
+            await Until(() => Front is LoginMenuPage, "the welcome screen");
+            await TapButton(Text("RegistrationButtonLogIn"));
+            await Until(() => Front is LoginPage, "the login form");
+            await Enter(Text("LoginPlaceholderEmail"), email);
+            await Enter(Text("LoginPlaceholderPassword"), password);
+            await TapButton(Text("LoginButtonEnterText"));
+            await Until(() => Front is HomePage, "the home page");
+        }
+
+        /// <summary>Taps the side menu's entry with that tag.</summary>
+        public Task Menu(int tag) => OnUi(() =>
+            ((MenuPageViewModel)((FlyoutPage)App.MainPage).Flyout.BindingContext).CommandMenuSelected.Execute(tag.ToString()));
 
         public async Task Stop()
         {
