@@ -215,6 +215,27 @@ namespace EvleDor.Tests
         public Task Menu(int tag) => OnUi(() =>
             ((MenuPageViewModel)((FlyoutPage)App.MainPage).Flyout.BindingContext).CommandMenuSelected.Execute(tag.ToString()));
 
+        /// <summary>Types into the dialog's text box, then taps its button with that text.</summary>
+        public async Task AnswerWith(string text, string button)
+        {
+            await Until(() => Dialog != null, "a dialog");
+            await OnUi(() => Dialog.Descendants().OfType<Editor>().Single().Text = text);
+            await Answer(button);
+        }
+
+        /// <summary>Taps an element that reacts through its tap gesture.</summary>
+        public Task TapGesture(View view) => OnUi(() =>
+        {
+            var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+            tap.Command.Execute(tap.CommandParameter);
+        });
+
+        /// <summary>The hardware back key.</summary>
+        public Task<bool> Back() => OnUi(() => App.MainPage.SendBackButtonPressed());
+
+        /// <summary>The addresses opened so far in the browser or mail app.</summary>
+        public static string[] Opened() { lock (Forms.OpenedUris) return Forms.OpenedUris.Select(u => u.ToString()).ToArray(); }
+
         public async Task Stop()
         {
             await OnUi(() =>
