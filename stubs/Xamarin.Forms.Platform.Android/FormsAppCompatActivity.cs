@@ -20,16 +20,16 @@ namespace Xamarin.Forms.Platform.Android
             app.PropertyChanging += (s, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started && !paused)
-                    Top?.SendDisappearing();
+                    Hide(Top);
             };
             app.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage) && started && !paused)
                     Show(Top);
             };
-            app.ModalPushing += (s, e) => { if (!paused) Top?.SendDisappearing(); };
+            app.ModalPushing += (s, e) => { if (!paused) Hide(Top); };
             app.ModalPushed += (s, e) => { if (!paused) Show(e.Modal); };
-            app.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); if (!paused) Show(Top); };
+            app.ModalPopped += (s, e) => { Hide(e.Modal); if (!paused) Show(Top); };
             app.PageAppearing += (s, page) => Follow(page);
         }
 
@@ -44,6 +44,13 @@ namespace Xamarin.Forms.Platform.Android
             if (page is FlyoutPage flyout)
                 flyout.Detail?.SendAppearing();
             LayOut();
+        }
+
+        static void Hide(Page page)
+        {
+            if (page is FlyoutPage flyout)
+                flyout.Detail?.SendDisappearing();
+            page?.SendDisappearing();
         }
 
         /// <summary>Lays the page in front out on the whole screen, as its renderer would.</summary>
@@ -104,7 +111,7 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnPause()
         {
             paused = true;
-            Top?.SendDisappearing();
+            Hide(Top);
             application?.SendSleep();
         }
     }

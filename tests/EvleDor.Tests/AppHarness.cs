@@ -96,8 +96,6 @@ namespace EvleDor.Tests
         public static async Task<RunningApp> Start(string dataFolder = null)
         {
             Backend.EnsureStarted();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             var running = new RunningApp { DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("evledor-").FullName };
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", running.DataFolder);
             NewProcess();
@@ -125,6 +123,7 @@ namespace EvleDor.Tests
         {
             const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
             typeof(EvleDor.Helpers.Settings).GetField("_current", flags).SetValue(null, null);
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", flags).Invoke(null, null);
             typeof(ScannerViewModel).GetField("_instance", flags).SetValue(null, null);
             EvleDor.Droid.MainActivity.DeviceConnectPermission = Xamarin.Essentials.PermissionStatus.Unknown;
             var filter = SearchViewModel.SearchFilter;
@@ -228,6 +227,33 @@ namespace EvleDor.Tests
         {
             var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().First();
             tap.Command.Execute(tap.CommandParameter);
+        });
+
+        /// <summary>
+        /// Taps the toolbar's machine icon, picks the simulated machine from the scan and connects.
+        /// </summary>
+        public async Task ConnectMachine()
+        {
+            var root = (RootPage)App.MainPage;
+            await Until(() => EvleDor.Droid.MainActivity.DeviceConnectPermission == Xamarin.Essentials.PermissionStatus.Granted, "the scan permission");
+            await OnUi(() => root.ToolbarItems[0].Command.Execute(null));
+            var scanner = ScannerViewModel.Instance;
+            await Until(() => scanner.IsVisible && scanner.Devices.Count > 0, "the machine in the scan");
+            await OnUi(() =>
+            {
+                scanner.ConfirmCommand.CanExecute(null);
+                scanner.SelectedDevice = scanner.Devices.Single();
+                scanner.ConfirmCommand.Execute(null);
+            });
+            try { await Until(() => scanner.IsConnected && ((RootPageViewModel)root.BindingContext).IsConnected, "the connected machine"); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + " state " + App.DeviceService.CurrentConnectionState + " machine " + Android.Bluetooth.SimulatedMachine.Current.IsConnected + " scanner " + scanner.IsConnected); }
+        }
+
+        /// <summary>Picks a value in the picker with that title, as the wheel would.</summary>
+        public Task Pick(string title, string value) => OnUi(() =>
+        {
+            var picker = Front.Descendants().OfType<Picker>().First(p => p.Title == title && p.Items.Contains(value));
+            picker.SelectedIndex = picker.Items.IndexOf(value);
         });
 
         /// <summary>The hardware back key.</summary>

@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Bluetooth;
+using Xunit;
+using static EvleDor.Tests.RunningApp;
+
+namespace EvleDor.Tests
+{
+    public class MachineTests
+    {
+        static SimulatedMachine Machine => SimulatedMachine.Current;
+
+        static async Task<(RunningApp App, SolrerenControlViewModel Panel)> ControlPanel()
+        {
+            var app = await RunningApp.Start();
+            await app.Until(() => app.Front is LoginMenuPage, "the welcome screen");
+            await app.TapButton(Text("RegistrationButtonGuest"));
+            await app.Until(() => app.Front is HomePage, "the home page");
+            await app.ConnectMachine();
+            await app.Menu(1);
+            await app.Until(() => app.Front is MySolrerenPage, "the control panel");
+            return (app, (SolrerenControlViewModel)app.Front.BindingContext);
+        }
+
+        [Fact]
+        public async Task ScanConnectAndSetSpeedTemperatureAndTimer()
+        {
+            var (app, panel) = await ControlPanel();
+            Assert.Equal(Machine.Address, EvleDor.Helpers.Settings.Current.Device.Address);
+
+            await app.Tap(panel, "CommandSpeed");
+            await app.Pick(Text("LabelSpeed"), "5");
+            await app.Until(() => Machine.Speed == 5 && panel.Speed == 5, "speed 5 on the machine");
+
+            await app.Tap(panel, "CommandTemperature");
+            await app.Pick(Text("LabelTemp"), "65");
+            await app.Until(() => Machine.Temperature == 65 && Machine.Power == 6, "65 degrees and power 6 on the machine");
+
+            await app.Tap(panel, "CommandTimer");
+            var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
+            Assert.True(timer.IsVisible);
+            await app.OnUi(() => timer.CurrentTime = TimeSpan.FromMinutes(2));
+            await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+            await app.Until(() => Machine.Timer == TimeSpan.FromMinutes(2) && !timer.IsVisible, "the timer on the machine");
+            await app.Stop();
+            Assert.False(Machine.IsConnected);
+        }
+
+        [Fact]
+        public async Task StartPauseStopAndTheMachinesErrorsAndProgramEnd()
+        {
+            var (app, panel) = await ControlPanel();
+            async Task SetTimer(TimeSpan time)
+            {
+                await app.Tap(panel, "CommandTimer");
+                var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
+                await app.OnUi(() => timer.CurrentTime = time);
+                await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+                await app.Until(() => Machine.Timer == time, "the timer on the machine");
+            }
+            await app.Tap(panel, "CommandSpeed");
+            await app.Pick(Text("LabelSpeed"), "3");
+            await SetTimer(TimeSpan.FromMinutes(1));
+
+            await app.Tap(panel, "CommandBeginResumePause");
+            await app.Until(() => Machine.Status == 1 && app.App.SmartCookService.Status == MachineStatus.Run, "the machine running");
+            await app.Tap(panel, "CommandBeginResumePause");
+            await app.Until(() => Machine.Status == 2 && app.App.SmartCookService.Status == MachineStatus.Pause, "the machine paused");
+            await app.Tap(panel, "CommandStopReset");
+            await app.Answer(Text("MessageButtonYes"));
+            await app.Until(() => Machine.Status == 0 && app.App.SmartCookService.Status == MachineStatus.Stop, "the machine stopped");
+
+            await SetTimer(TimeSpan.FromSeconds(2));
+            await app.Tap(panel, "CommandBeginResumePause");
+            Assert.Contains(Text("SolreRenMessageProgramEnded"), await app.Answer(Text("MessageButtonOK")));
+            Assert.Equal(0, Machine.Status);
+
+            Machine.RaiseError(2);
+            Assert.Contains(Text("E2Reason"), await app.Answer(Text("MessageButtonOK")));
+            await app.Stop();
+        }
+
+        [Fact]
+        public async Task PickAProgramThenDisconnect()
+        {
+            var (app, panel) = await ControlPanel();
+            await app.Tap(panel, "NavigateToPrograms");
+            await app.Until(() => app.Front is ProgramsPage, "the programs");
+            var programs = (ProgramsViewModel)app.Front.BindingContext;
+            var knead = app.App.SmartCookService.Programs[6];
+            await app.OnUi(() => programs.SelectedProgram = knead);
+            await app.Until(() => app.Front is MySolrerenPage && Machine.Program == 7, "the program on the machine");
+            Assert.EndsWith(knead.Name, panel.ProgramName);
+
+
+            await app.OnUi(() => ScannerViewModel.Instance.DisconnectCommand.Execute(null));
+            await app.Until(() => !Machine.IsConnected && !ScannerViewModel.Instance.IsDeviceSelected, "the machine disconnected");
+            Assert.Null(EvleDor.Helpers.Settings.Current.Device);
+            await app.Stop();
+        }
+    }
+}
