@@ -205,8 +205,9 @@ namespace EvleDor
         }
 
         /// <summary>
-        /// Turns the dial by -60 degrees each second for as long as the flag stays set. Setting the
-        /// flag to false ends the loop after the turn in progress, then the dial snaps back to 0.
+        /// Turns the dial by -60 degrees each second for as long as the flag stays set. Clearing the
+        /// flag also cancels the turn in progress, so the loop ends at once and the dial snaps back
+        /// to 0 before a new loop can start.
         /// </summary>
         async Task StartStopAnimation()
         {
@@ -226,6 +227,7 @@ namespace EvleDor
             else
             {
                 _isAnimating = false;
+                imgDialer.CancelAnimations();
             }
         }
         public void OnDisappearing()

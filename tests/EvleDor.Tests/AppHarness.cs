@@ -132,6 +132,8 @@ namespace EvleDor.Tests
             foreach (var list in new[] { filter.Product, filter.Ingredient, filter.Course, filter.Cuisine, filter.Calories, filter.SkillLevel, filter.PreparationTime })
                 list.Clear();
             Android.Bluetooth.SimulatedMachine.Current.Reset();
+            Plugin.Connectivity.CrossConnectivity.SimulateNetwork(true);
+            ((Android.App.NotificationManager)Android.App.Application.Context.GetSystemService("notification")).CancelAll();
         }
 
         public string DataFolder { get; private set; }
@@ -154,9 +156,16 @@ namespace EvleDor.Tests
 
         public static string Text(string key) => EvleDor.Resx.AppResources.ResourceManager.GetString(key);
 
-        public Task<T> OnUi<T>(Func<T> function) => Ui.InvokeAsync(function);
+        /// <summary>Runs the function on the main thread; a main thread blocked for 20 s fails the test.</summary>
+        public async Task<T> OnUi<T>(Func<T> function)
+        {
+            var run = Ui.InvokeAsync(function);
+            if (await Task.WhenAny(run, Task.Delay(20000)) != run)
+                throw new TimeoutException("The main thread is blocked");
+            return await run;
+        }
 
-        public Task OnUi(Action action) => Ui.InvokeAsync(action);
+        public Task OnUi(Action action) => OnUi(() => { action(); return true; });
 
         /// <summary>Waits until the condition, read on the main thread, holds.</summary>
         public async Task Until(Func<bool> condition, string what, int timeoutMs = 15000)
@@ -255,6 +264,11 @@ namespace EvleDor.Tests
             var picker = Front.Descendants().OfType<Picker>().First(p => p.Title == title && p.Items.Contains(value));
             picker.SelectedIndex = picker.Items.IndexOf(value);
         });
+
+        /// <summary>The user leaves the app (home key) and comes back to it.</summary>
+        public Task Leave() => OnUi(() => { activity.PerformPause(); activity.PerformStop(); });
+
+        public Task Return() => OnUi(() => { activity.PerformStart(); activity.PerformResume(); });
 
         /// <summary>The hardware back key.</summary>
         public Task<bool> Back() => OnUi(() => App.MainPage.SendBackButtonPressed());

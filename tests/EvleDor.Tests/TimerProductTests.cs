@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using EvleDor.Helpers;
+using Xunit;
+using static EvleDor.Tests.RunningApp;
+
+namespace EvleDor.Tests
+{
+    public class TimerProductTests
+    {
+        static NotificationManager Notifications => (NotificationManager)Application.Context.GetSystemService("notification");
+
+        [Fact]
+        public async Task KitchenTimerWithoutAMachineNotifiesInTheBackgroundUnlessSwitchedOff()
+        {
+            Backend.Register("timer@example.org", "secret1");
+            var app = await RunningApp.Start();
+            await app.SignIn("timer@example.org", "secret1");
+            await app.Menu(1);
+            await app.Until(() => app.Front is MySolrerenPage, "the control panel");
+            var panel = (SolrerenControlViewModel)app.Front.BindingContext;
+
+            async Task StartTimer(int seconds)
+            {
+                await app.Tap(panel, "CommandTimer");
+                var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
+                await app.OnUi(() => timer.CurrentTime = TimeSpan.FromSeconds(seconds));
+                await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+                await app.Tap(panel, "CommandBeginResumePause");
+                await app.Until(() => app.App.SmartCookService.Status == MachineStatus.TimerMode, "the running timer");
+            }
+
+            await StartTimer(30);
+            await app.Tap(panel, "CommandBeginResumePause");
+            await app.Tap(panel, "CommandBeginResumePause");
+            await app.Until(() => app.App.SmartCookService.Status == MachineStatus.TimerMode, "the timer resumed at once");
+            await app.Tap(panel, "CommandStopReset");
+            await app.Answer(Text("MessageButtonYes"));
+
+            await StartTimer(1);
+            Assert.Contains(Text("MessageTimeDone"), await app.Answer(Text("MessageButtonOK")));
+
+            await StartTimer(2);
+            await app.Leave();
+            await app.Until(() => Notifications.Posted.Any(n => n.Text == Text("MessageLocalNotificationText")), "the timer's notification");
+            await app.Return();
+            Assert.Contains(Text("MessageTimeDone"), await app.Answer(Text("MessageButtonOK")));
+            Assert.Empty(Notifications.Posted);
+
+            await app.Menu(5);
+            await app.Until(() => app.Front is SettingsPage, "the settings");
+            await app.OnUi(() => app.Front.Descendants().OfType<Xamarin.Forms.Switch>().Single().IsToggled = false);
+            Assert.False(Settings.Current.EnableNotifications);
+            await app.Menu(1);
+            await app.Until(() => app.Front is MySolrerenPage, "the control panel again");
+            await StartTimer(1);
+            await app.Leave();
+            await Task.Delay(1500);
+            Assert.Empty(Notifications.Posted);
+            await app.Return();
+            await app.Stop();
+        }
+
+        [Fact]
+        public async Task RegisterAProductIOwnAndOpenItsPage()
+        {
+            Backend.Register("owner@example.org", "secret1");
+            var app = await RunningApp.Start();
+            await app.SignIn("owner@example.org", "secret1");
+            await app.Menu(3);
+            await app.Until(() => app.Front is MyProductsPage, "my products");
+            var products = (MyProductsViewModel)app.Front.BindingContext;
+            await app.Until(() => products.Products?.Count == 2, "the products");
+            Assert.DoesNotContain(products.Products, p => p.UserHasProduct);
+
+            await app.OnUi(() => products.SelectedProduct = products.Products.Single(p => p.Slug == "robot-cuiseur"));
+            await app.Until(() => app.Front is ProductDetailsPage, "the product");
+            var product = (ProductDetailsViewModel)app.Front.BindingContext;
+            await app.OnUi(() =>
+            {
+                product.HasProduct = true;
+                product.SerialNumber = "SN-42";
+                product.Purchased = new DateTime(2026, 3, 1);
+            });
+            await app.Tap(product, "CommandUpdate");
+            await app.Until(() => !product.IsBusy, "the update");
+            await app.Tap(product, "CommandMoreInfo");
+            Assert.Contains("https://www.smartkitchen.example/robot-cuiseur", Opened());
+
+            Assert.True(await app.Back());
+            await app.Until(() => app.Front is MyProductsPage && products.Products?.Count == 2, "my products again");
+            var owned = products.Products.Single(p => p.UserHasProduct);
+            Assert.Equal(("robot-cuiseur", "SN-42", new DateTime(2026, 3, 1).ToString("d")), (owned.Slug, owned.Machine_SN, owned.PurchaseDate));
+            await app.OnUi(() => app.App.DataService.SyncDB(true));
+            await app.Until(() => products.Products?.SingleOrDefault(p => p.UserHasProduct)?.Machine_SN == "SN-42", "the product kept by the backend");
+            await app.Stop();
+        }
+    }
+}
