@@ -364,7 +364,8 @@ namespace EvleDor
             {
                 var categories = await GetCategories();
                 var recipes = await Get<List<WPRecipe>>("recipes", AppResources.MessageErrorGeneric);
-                var products = await GetUserProducts();
+                // Products are the signed-in user's; one who signed out meanwhile has none to fetch.
+                var products = Settings.Current.User == null ? null : await GetUserProducts();
                 if (categories != null && recipes != null)
                 {
                     var names = categories.ToDictionary(c => c.Id, c => c.Name);

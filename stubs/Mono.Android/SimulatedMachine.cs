@@ -2,9 +2,9 @@
 // advertised service, and GATT whose callbacks come on a binder thread after the call returns, as on Android.
 // The machine answers every write, keeps program, speed, temperature, power, timer and status from the commands,
 // sends an 11-byte status frame once notifications are on, after each command and every second while running,
-// counts its timer down while running and sends the program-ended frame at zero.
+// counts its timer down while running and sends the program-ended frame at zero. Choosing a program loads that
+// program's preset speed, temperature, power and timer, as the app expects of the machine.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -21,6 +21,14 @@ namespace Android.Bluetooth
         const string ClientConfigUuid = "00002902-0000-1000-8000-00805f9b34fb";
 
         public static SimulatedMachine Current { get; } = new SimulatedMachine();
+
+        /// <summary>The presets of programs 1 to 19: speed, temperature, power and timer in seconds.</summary>
+        static readonly (byte Speed, byte Temperature, byte Power, int Seconds)[] Presets =
+        {
+            (10, 0, 0, 30), (2, 0, 0, 1200), (10, 0, 0, 1800), (5, 0, 0, 60), (0, 105, 10, 1200), (2, 100, 10, 1800),
+            (3, 0, 0, 180), (1, 120, 10, 300), (0, 0, 0, 10800), (0, 0, 0, 3600), (0, 0, 0, 1800), (0, 0, 0, 1800),
+            (0, 0, 0, 19800), (0, 0, 0, 3600), (0, 0, 0, 3600), (0, 0, 0, 3600), (0, 0, 0, 3600), (0, 0, 0, 3600), (10, 60, 6, 300),
+        };
 
         readonly object gate = new object();
         readonly Timer clock;
@@ -133,7 +141,15 @@ namespace Android.Bluetooth
                 case 5: Temperature = c[1]; return true;
                 case 6: Power = c[1]; return true;
                 case 7: if (c[1] > 2) return false; Status = c[1]; return true;
-                case 8: if (c[1] > 19) return false; Program = c[1]; return true;
+                case 8:
+                    if (c[1] > 19) return false;
+                    Program = c[1];
+                    if (Program > 0)
+                    {
+                        var preset = Presets[Program - 1];
+                        (Speed, Temperature, Power, Timer) = (preset.Speed, preset.Temperature, preset.Power, TimeSpan.FromSeconds(preset.Seconds));
+                    }
+                    return true;
                 default: return false;
             }
         }
@@ -183,26 +199,57 @@ namespace Android.Bluetooth
         internal static bool IsClientConfig(BluetoothGattDescriptor descriptor) => descriptor.Uuid.Equals(UUID.FromString(ClientConfigUuid));
     }
 
-    /// <summary>The binder thread: system callbacks run here, one at a time, after the call that caused them returned.</summary>
+    /// <summary>
+    /// The binder thread: system callbacks run here one at a time, after the call that caused
+    /// them returned, in the order of their due times (and of posting, for equal ones).
+    /// </summary>
     static class Binder
     {
-        static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        static readonly PriorityQueue<Action, (DateTime Due, long Order)> queue = new PriorityQueue<Action, (DateTime, long)>();
+        static long posted;
 
         static Binder()
         {
-            new Thread(() =>
-            {
-                foreach (var action in queue.GetConsumingEnumerable())
-                {
-                    try { action(); }
-                    catch (Exception e) { Console.Error.WriteLine("Uncaught exception on a binder thread: " + e); }
-                }
-            }) { IsBackground = true, Name = "binder" }.Start();
+            new Thread(Run) { IsBackground = true, Name = "binder" }.Start();
         }
 
         public static void Post(Action action, int delayMillis = 20)
         {
-            System.Threading.Tasks.Task.Delay(delayMillis).ContinueWith(_ => queue.Add(action));
+            lock (queue)
+            {
+                queue.Enqueue(action, (DateTime.UtcNow.AddMilliseconds(delayMillis), posted++));
+                Monitor.Pulse(queue);
+            }
+        }
+
+        static void Run()
+        {
+            while (true)
+            {
+                Action next;
+                lock (queue)
+                {
+                    while (true)
+                    {
+                        if (queue.TryPeek(out next, out var key))
+                        {
+                            var wait = key.Due - DateTime.UtcNow;
+                            if (wait <= TimeSpan.Zero)
+                            {
+                                queue.Dequeue();
+                                break;
+                            }
+                            Monitor.Wait(queue, wait);
+                        }
+                        else
+                        {
+                            Monitor.Wait(queue);
+                        }
+                    }
+                }
+                try { next(); }
+                catch (Exception e) { Console.Error.WriteLine("Uncaught exception on a binder thread: " + e); }
+            }
         }
     }
 

@@ -92,11 +92,44 @@ namespace EvleDor.Tests
             await app.OnUi(() => programs.SelectedProgram = knead);
             await app.Until(() => app.Front is MySolrerenPage && Machine.Program == 7, "the program on the machine");
             Assert.EndsWith(knead.Name, panel.ProgramName);
+            await app.Until(() => Machine.Speed == knead.DefaultSpeed && Machine.Timer == knead.DefaultTimer, "the program's preset on the machine");
 
 
             await app.OnUi(() => ScannerViewModel.Instance.DisconnectCommand.Execute(null));
             await app.Until(() => !Machine.IsConnected && !ScannerViewModel.Instance.IsDeviceSelected, "the machine disconnected");
             Assert.Null(EvleDor.Helpers.Settings.Current.Device);
+            await app.Stop();
+        }
+    
+        [Fact]
+        public async Task StartADownloadedRecipeAndRunItsStepsOnTheMachine()
+        {
+            Backend.Register("chef@example.org", "secret1");
+            var app = await RunningApp.Start();
+            await app.SignIn("chef@example.org", "secret1");
+            await app.ConnectMachine();
+            await app.Menu(2);
+            await app.Until(() => app.Front is RecipesPage, "the recipes");
+            var list = (RecipesViewModel)app.Front.BindingContext;
+            await app.Until(() => list.Recipes?.Count == 4, "all recipes");
+            await app.OnUi(() => list.SelectedRecipe = list.Recipes.Single(r => r.Id == "1"));
+            await app.Until(() => app.Front is RecipeDetailsPage, "the recipe");
+            var details = (RecipeDetailsPage)app.Front;
+            await app.OnUi(() => details.CommandDownload.Execute(null));
+            await app.Until(() => ((RecipeDetailsViewModel)details.BindingContext).IsDownloaded, "the downloaded steps");
+
+            await app.Tap(details.BindingContext, "CommandStart");
+            Assert.Contains("Mettre l'oignon dans le bol et hacher.", await app.Answer(Text("MessageButtonOK")));
+            await app.Until(() => app.Front is MySolrerenPage && Machine.Status == 1, "the first step running");
+            Assert.Equal((4, 6), (Machine.Program, Machine.Speed));
+            Assert.Contains("Ajouter le potiron et le bouillon, cuire.", await app.Answer(Text("MessageButtonCancel")));
+            Assert.Equal(1, app.App.SmartCookService.RecipeStep);
+            await app.Until(() => (Machine.Temperature, Machine.Speed, Machine.Timer) == (100, 2, TimeSpan.FromMinutes(25)), "the second step on the machine");
+
+            var panel = (SolrerenControlViewModel)app.Front.BindingContext;
+            await app.Tap(panel, "CommandRecipeNext");
+            Assert.Contains("Mixer le velouté.", await app.Answer(Text("MessageButtonCancel")));
+            Assert.Equal(2, EvleDor.Helpers.Settings.Current.RecipeCurrentStep);
             await app.Stop();
         }
     }

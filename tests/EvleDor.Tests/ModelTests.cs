@@ -11,6 +11,7 @@ namespace EvleDor.Tests
         [Fact]
         public void SettingsOutlastARestart()
         {
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Directory.CreateTempSubdirectory("evledor-").FullName);
             Assert.Equal(-1, new Settings().RecipeCurrentStep);
 
             var before = new Settings();
