@@ -30,6 +30,8 @@ namespace Rg.Plugins.Popup.Services
         public Task PushAsync(PopupPage page, bool animate = true)
         {
             lock (stack) stack.Add(page);
+            // Shown in the app's window, so it finds the app's resources and counts as one of its pages.
+            page.Parent = Application.Current;
             page.SendAppearing();
             return Task.CompletedTask;
         }

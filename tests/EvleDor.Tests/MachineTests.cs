@@ -94,6 +94,15 @@ namespace EvleDor.Tests
             Assert.EndsWith(knead.Name, panel.ProgramName);
             await app.Until(() => Machine.Speed == knead.DefaultSpeed && Machine.Timer == knead.DefaultTimer, "the program's preset on the machine");
 
+            await app.Tap(panel, "CommandTimer");
+            var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
+            await app.OnUi(() => timer.CurrentTime = knead.MaxTimer.Add(TimeSpan.FromMinutes(1)));
+            await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+            Assert.True(await app.OnUi(() => timer.IsVisible && timer.Descendants().OfType<Xamarin.Forms.Label>().Any(l => l.IsVisible && l.Text == Text("TimerControlValueNotValid"))));
+            await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonCancel")).SendClicked());
+            await app.Until(() => !timer.IsVisible, "the timer dialog closed");
+            Assert.Equal(knead.DefaultTimer, Machine.Timer);
+
 
             await app.OnUi(() => ScannerViewModel.Instance.DisconnectCommand.Execute(null));
             await app.Until(() => !Machine.IsConnected && !ScannerViewModel.Instance.IsDeviceSelected, "the machine disconnected");

@@ -76,14 +76,9 @@ namespace EvleDor.Tests
             var plain = new DBRecipeSteps { Step = 1, Instructions = "Couper" };
             Assert.False(plain.ToolProgramVisible);
             Assert.False(plain.TimeSpeedTempVisible);
-
-            var coded = new DBRecipeSteps { Step = 2, Tool = (int)Tools.Spatula, Hours = 1, Minutes = 1, Speed = 3 };
-            Assert.True(coded.ToolProgramVisible);
-            Assert.True(coded.TimeSpeedTempVisible);
-            Assert.Equal(AppResourcesText("RecipeToolSpatula"), coded.ToolString);
+            Assert.True(new DBRecipeSteps { Minutes = 1 }.TimeSpeedTempVisible);
+            Assert.True(new DBRecipeSteps { Program = "CUSTOM" }.ToolProgramVisible);
         }
-
-        static string AppResourcesText(string key) => EvleDor.Resx.AppResources.ResourceManager.GetString(key);
 
         [Fact]
         public void TranslateGivesTheResourceTextWithoutAServiceProvider()

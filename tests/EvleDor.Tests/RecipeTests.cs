@@ -77,6 +77,10 @@ namespace EvleDor.Tests
             await app.OnUi(() => download.Command.Execute(null));
             await app.Until(() => vm.Operations?.Count == 3 && !page.ToolbarItems.Contains(download), "the downloaded steps");
             Assert.True(vm.IsDownloaded);
+            var chop = vm.Operations[0];
+            Assert.Equal("Étape 1 : Mettre l'oignon dans le bol et hacher.", chop.StepStringInstructions.ToString());
+            Assert.Equal($"{Text("RecipeTool")} {Text("RecipeTool4Knife")}   {Text("RecipeProgram")} {app.App.SmartCookService.Programs[3].Name}", chop.ToolProgramString.ToString());
+            Assert.Equal($"{Text("RecipeTime")} 3 {Text("TimeSeconds")}   {Text("RecipeSpeed")} 6", chop.TimeSpeedTempString.ToString());
             await app.Tap(vm, "CommandTabSelection", "1");
             Assert.Equal(DetailTab.Operations, vm.CurrentTab);
 
