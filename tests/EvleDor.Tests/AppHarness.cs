@@ -270,6 +270,28 @@ namespace EvleDor.Tests
 
         public Task Return() => OnUi(() => { activity.PerformStart(); activity.PerformResume(); });
 
+        /// <summary>Opens the timer dialog of the control panel, sets the time and taps OK.</summary>
+        public async Task<TimerControl> SetTimer(SolrerenControlViewModel panel, TimeSpan time)
+        {
+            await Tap(panel, "CommandTimer");
+            var timer = await OnUi(() => Front.Descendants().OfType<TimerControl>().Single());
+            await OnUi(() => timer.CurrentTime = time);
+            await OnUi(() => timer.Descendants().OfType<Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+            return timer;
+        }
+
+        /// <summary>Opens the recipe list from the menu, once synced, and taps the recipe.</summary>
+        public async Task<RecipesViewModel> OpenRecipe(string id)
+        {
+            await Menu(2);
+            await Until(() => Front is RecipesPage, "the recipes");
+            var list = (RecipesViewModel)Front.BindingContext;
+            await Until(() => list.Recipes?.Count == 4, "all recipes");
+            await OnUi(() => list.SelectedRecipe = list.Recipes.Single(r => r.Id == id));
+            await Until(() => Front is RecipeDetailsPage, "the recipe");
+            return list;
+        }
+
         /// <summary>The hardware back key.</summary>
         public Task<bool> Back() => OnUi(() => App.MainPage.SendBackButtonPressed());
 

@@ -37,11 +37,7 @@ namespace EvleDor.Tests
             await app.Pick(Text("LabelTemp"), "65");
             await app.Until(() => Machine.Temperature == 65 && Machine.Power == 6, "65 degrees and power 6 on the machine");
 
-            await app.Tap(panel, "CommandTimer");
-            var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
-            Assert.True(timer.IsVisible);
-            await app.OnUi(() => timer.CurrentTime = TimeSpan.FromMinutes(2));
-            await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+            var timer = await app.SetTimer(panel, TimeSpan.FromMinutes(2));
             await app.Until(() => Machine.Timer == TimeSpan.FromMinutes(2) && !timer.IsVisible, "the timer on the machine");
             await app.Stop();
             Assert.False(Machine.IsConnected);
@@ -53,10 +49,7 @@ namespace EvleDor.Tests
             var (app, panel) = await ControlPanel();
             async Task SetTimer(TimeSpan time)
             {
-                await app.Tap(panel, "CommandTimer");
-                var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
-                await app.OnUi(() => timer.CurrentTime = time);
-                await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+                await app.SetTimer(panel, time);
                 await app.Until(() => Machine.Timer == time, "the timer on the machine");
             }
             await app.Tap(panel, "CommandSpeed");
@@ -94,10 +87,7 @@ namespace EvleDor.Tests
             Assert.EndsWith(knead.Name, panel.ProgramName);
             await app.Until(() => Machine.Speed == knead.DefaultSpeed && Machine.Timer == knead.DefaultTimer, "the program's preset on the machine");
 
-            await app.Tap(panel, "CommandTimer");
-            var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
-            await app.OnUi(() => timer.CurrentTime = knead.MaxTimer.Add(TimeSpan.FromMinutes(1)));
-            await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+            var timer = await app.SetTimer(panel, knead.MaxTimer.Add(TimeSpan.FromMinutes(1)));
             Assert.True(await app.OnUi(() => timer.IsVisible && timer.Descendants().OfType<Xamarin.Forms.Label>().Any(l => l.IsVisible && l.Text == Text("TimerControlValueNotValid"))));
             await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonCancel")).SendClicked());
             await app.Until(() => !timer.IsVisible, "the timer dialog closed");
@@ -117,12 +107,7 @@ namespace EvleDor.Tests
             var app = await RunningApp.Start();
             await app.SignIn("chef@example.org", "secret1");
             await app.ConnectMachine();
-            await app.Menu(2);
-            await app.Until(() => app.Front is RecipesPage, "the recipes");
-            var list = (RecipesViewModel)app.Front.BindingContext;
-            await app.Until(() => list.Recipes?.Count == 4, "all recipes");
-            await app.OnUi(() => list.SelectedRecipe = list.Recipes.Single(r => r.Id == "1"));
-            await app.Until(() => app.Front is RecipeDetailsPage, "the recipe");
+            await app.OpenRecipe("1");
             var details = (RecipeDetailsPage)app.Front;
             await app.OnUi(() => details.CommandDownload.Execute(null));
             await app.Until(() => ((RecipeDetailsViewModel)details.BindingContext).IsDownloaded, "the downloaded steps");

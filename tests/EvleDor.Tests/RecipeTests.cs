@@ -62,12 +62,7 @@ namespace EvleDor.Tests
             Backend.Register("cook@example.org", "secret1");
             var app = await RunningApp.Start();
             await app.SignIn("cook@example.org", "secret1");
-            await app.Menu(2);
-            await app.Until(() => app.Front is RecipesPage, "the recipes");
-            var list = (RecipesViewModel)app.Front.BindingContext;
-            await app.Until(() => list.Recipes?.Count == 4, "all recipes");
-            await app.OnUi(() => list.SelectedRecipe = list.Recipes.Single(r => r.Id == "1"));
-            await app.Until(() => app.Front is RecipeDetailsPage, "the recipe");
+            var list = await app.OpenRecipe("1");
             var page = app.Front;
             var vm = (RecipeDetailsViewModel)page.BindingContext;
             Assert.Equal(new[] { "• 600 g de potiron", "• 1 oignon", "• 50 cl de bouillon" }, vm.Ingredients);

@@ -24,10 +24,7 @@ namespace EvleDor.Tests
 
             async Task StartTimer(int seconds)
             {
-                await app.Tap(panel, "CommandTimer");
-                var timer = await app.OnUi(() => app.Front.Descendants().OfType<TimerControl>().Single());
-                await app.OnUi(() => timer.CurrentTime = TimeSpan.FromSeconds(seconds));
-                await app.OnUi(() => timer.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == Text("MessageButtonOK")).SendClicked());
+                await app.SetTimer(panel, TimeSpan.FromSeconds(seconds));
                 await app.Tap(panel, "CommandBeginResumePause");
                 await app.Until(() => app.App.SmartCookService.Status == MachineStatus.TimerMode, "the running timer");
             }
