@@ -98,15 +98,8 @@ namespace Android.Content
             }
         }
 
-        /// <summary>
-        /// Intents the app asked the system to start, newest last.
-        /// </summary>
-        public static List<Intent> StartedIntents { get; } = new List<Intent>();
-
         public virtual void StartActivity(Intent intent)
         {
-            lock (StartedIntents)
-                StartedIntents.Add(intent);
             // The user accepts the request to switch Bluetooth on.
             if (intent.Action == Bluetooth.BluetoothAdapter.ActionRequestEnable)
                 Bluetooth.SimulatedMachine.Current.AdapterState = Bluetooth.State.On;

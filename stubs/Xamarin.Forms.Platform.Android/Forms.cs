@@ -16,8 +16,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         /// <summary>Addresses the app asked to open, as the browser or mail app would get them, oldest first.</summary>
         public static List<Uri> OpenedUris { get; } = new List<Uri>();
 
@@ -27,7 +25,6 @@ namespace Xamarin.Forms
             Device.Info = new PhoneInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-            IsInitialized = true;
         }
 
         sealed class PhoneInfo : DeviceInfo

@@ -36,8 +36,11 @@ namespace EvleDor.Tests
             await app.Tap(panel, "CommandStopReset");
             await app.Answer(Text("MessageButtonYes"));
 
+            var alarm = Android.Media.RingtoneManager.GetRingtone(Application.Context, null);
             await StartTimer(1);
+            await app.Until(() => app.Dialog != null && alarm.IsPlaying, "the alarm with the time-done dialog");
             Assert.Contains(Text("MessageTimeDone"), await app.Answer(Text("MessageButtonOK")));
+            await app.Until(() => !alarm.IsPlaying, "the alarm stopped");
 
             await StartTimer(2);
             await app.Leave();
