@@ -65,15 +65,12 @@ namespace Android.Content
 
         public string Action { get; }
 
-        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
+        // Only the pairing request, which the app never sends, carries extras or flags; nothing reads them.
+        public Intent PutExtra(string name, IParcelable value) => this;
 
-        public ActivityFlags Flags { get; private set; }
+        public Intent PutExtra(string name, int value) => this;
 
-        public Intent PutExtra(string name, IParcelable value) { Extras[name] = value; return this; }
-
-        public Intent PutExtra(string name, int value) { Extras[name] = value; return this; }
-
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public Intent SetFlags(ActivityFlags flags) => this;
     }
 
     /// <summary>

@@ -149,17 +149,14 @@ namespace Android.Bluetooth.LE
         }
     }
 
+    /// <summary>The simulated scanner reports at one rate whatever the mode.</summary>
     public sealed class ScanSettings : Java.Lang.Object
     {
-        public ScanMode ScanMode { get; private set; }
-
         public sealed class Builder : Java.Lang.Object
         {
-            ScanMode mode;
+            public Builder SetScanMode(ScanMode scanMode) => this;
 
-            public Builder SetScanMode(ScanMode scanMode) { mode = scanMode; return this; }
-
-            public ScanSettings Build() => new ScanSettings { ScanMode = mode };
+            public ScanSettings Build() => new ScanSettings();
         }
     }
 
