@@ -3,7 +3,8 @@
 // The machine answers every write, keeps program, speed, temperature, power, timer and status from the commands,
 // sends an 11-byte status frame once notifications are on, after each command and every second while running,
 // counts its timer down while running and sends the program-ended frame at zero. Choosing a program loads that
-// program's preset speed, temperature, power and timer, as the app expects of the machine.
+// program's preset speed, temperature, power and timer, and a stop command drops program, speed, temperature and
+// power (the timer stays), as the app expects of the machine. An error stops it: the error frame, then a status frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,13 +61,14 @@ namespace Android.Bluetooth
         /// <summary>Every command written by the app, oldest first.</summary>
         public List<byte[]> Commands { get; } = new List<byte[]>();
 
-        /// <summary>Stops the machine on an error and reports the error code.</summary>
+        /// <summary>Stops the machine on an error and reports the error code, then that it stopped.</summary>
         public void RaiseError(byte code)
         {
             lock (gate)
             {
                 Status = 0;
                 Notify(new byte[] { 137, code });
+                Notify(StatusFrame());
             }
         }
 
@@ -140,7 +142,12 @@ namespace Android.Bluetooth
                 case 4: Speed = c[1]; return true;
                 case 5: Temperature = c[1]; return true;
                 case 6: Power = c[1]; return true;
-                case 7: if (c[1] > 2) return false; Status = c[1]; return true;
+                case 7:
+                    if (c[1] > 2) return false;
+                    Status = c[1];
+                    if (Status == 0)
+                        Program = Speed = Temperature = Power = 0;
+                    return true;
                 case 8:
                     if (c[1] > 19) return false;
                     Program = c[1];

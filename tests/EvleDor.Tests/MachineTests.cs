@@ -69,8 +69,12 @@ namespace EvleDor.Tests
             Assert.Contains(Text("SolreRenMessageProgramEnded"), await app.Answer(Text("MessageButtonOK")));
             Assert.Equal(0, Machine.Status);
 
+            await SetTimer(TimeSpan.FromMinutes(1));
+            await app.Tap(panel, "CommandBeginResumePause");
+            await app.Until(() => Machine.Status == 1 && app.App.SmartCookService.Status == MachineStatus.Run, "the machine running again");
             Machine.RaiseError(2);
             Assert.Contains(Text("E2Reason"), await app.Answer(Text("MessageButtonOK")));
+            await app.Until(() => panel.BeginPauseName == "START", "the panel stopped by the error");
             await app.Stop();
         }
 
@@ -93,6 +97,13 @@ namespace EvleDor.Tests
             await app.Until(() => !timer.IsVisible, "the timer dialog closed");
             Assert.Equal(knead.DefaultTimer, Machine.Timer);
 
+            await app.Tap(panel, "CommandStopReset");
+            await app.Answer(Text("MessageButtonYes"));
+            await app.Until(() => Machine.Program == 0 && panel.IsProgramRecipesVisible, "the programs shortcut after the reset");
+            await app.Tap(panel, "NavigateToPrograms");
+            await app.Until(() => app.Front is ProgramsPage, "the programs again");
+            await app.OnUi(() => ((ProgramsViewModel)app.Front.BindingContext).SelectedProgram = app.App.SmartCookService.Programs[0]);
+            await app.Until(() => app.Front is MySolrerenPage && Machine.Program == 1, "a second program on the machine");
 
             await app.OnUi(() => ScannerViewModel.Instance.DisconnectCommand.Execute(null));
             await app.Until(() => !Machine.IsConnected && !ScannerViewModel.Instance.IsDeviceSelected, "the machine disconnected");
