@@ -64,7 +64,8 @@ namespace EvleDor
         /// <summary>
         /// Sends a request, with the signed-in user's token when authorized, and returns the reply's
         /// text, or null after reporting errorText (the offline text when the backend cannot be
-        /// reached, the token text when it refuses the token). A null errorText fails silently.
+        /// reached, the token text when it refuses the token). A null errorText fails silently, and
+        /// so does a refused token that is no longer the signed-in user's: the user logged out.
         /// </summary>
         async Task<string> Request(HttpMethod method, string path, HttpContent content, string errorText, bool authorized = true)
         {
@@ -79,8 +80,9 @@ namespace EvleDor
                     {
                         if (response.IsSuccessStatusCode)
                             return await response.Content.ReadAsStringAsync();
-                        if (errorText != null)
-                            ReportError(response.StatusCode == HttpStatusCode.Unauthorized && token != null ? AppResources.MessageErrorTokenNotValid : errorText);
+                        var refused = response.StatusCode == HttpStatusCode.Unauthorized && token != null;
+                        if (errorText != null && !(refused && token != Settings.Current.User?.Token))
+                            ReportError(refused ? AppResources.MessageErrorTokenNotValid : errorText);
                     }
                 }
             }

@@ -122,8 +122,8 @@ namespace EvleDor
 
                }
 
-               _commandDownload.ChangeCanExecute();
                vm.IsBusy = false;
+               _commandDownload.ChangeCanExecute();
            }, (o) =>
            {
                if (vm.IsBusy)

@@ -96,7 +96,8 @@ namespace EvleDor
                 }
                 else
                 {
-                    recipeCategory = await DataService.DbConn.Table<DBRecipeCategories>().Where(i => initialList.Contains(i.RecipeId)).Where(i => i.CategoryId == category.First().Id).ToListAsync();
+                    var categoryId = category.First().Id;
+                    recipeCategory = await DataService.DbConn.Table<DBRecipeCategories>().Where(i => initialList.Contains(i.RecipeId)).Where(i => i.CategoryId == categoryId).ToListAsync();
                 }
             }
             // A recipe matching several categories of the group appears once per match, so ids can

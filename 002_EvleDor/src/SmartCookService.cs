@@ -726,7 +726,8 @@ namespace EvleDor
             {
                 if (SetProperty(ref _power, value))
                 {
-                    // Unlike Speed and Temperature, Power sends no change notification.
+                    MessagingCenter.Send(MessageBroadcaster.Instance, "machinepower");
+
                     if (_isUpdatingStatusFrame) return;
                     if (Cooker.CurrentConnectionState != ConnectionState.Connected) return;
                     if (Status == MachineStatus.Run) return;
@@ -828,6 +829,7 @@ namespace EvleDor
         #endregion
 
         bool _isTimerRunnning;
+        bool _isTimerLoopRunning;
         bool _resumeTimer;
         bool _appInBackgroud;
         DateTime _suspendedAt;
@@ -844,7 +846,12 @@ namespace EvleDor
             Status = MachineStatus.TimerMode;
             Settings.Current.IsStepRunning = true;
             _isTimerRunnning = true;
-            Device.StartTimer(TimeSpan.FromSeconds(1), OnTimerTick);
+            // A loop whose pending tick has not yet seen a pause goes on counting.
+            if (!_isTimerLoopRunning)
+            {
+                _isTimerLoopRunning = true;
+                Device.StartTimer(TimeSpan.FromSeconds(1), OnTimerTick);
+            }
             return true;
         }
 
@@ -861,7 +868,8 @@ namespace EvleDor
 
         /// <summary>
         /// The return value tells Device.StartTimer whether to keep ticking. The countdown floors
-        /// at zero. Reaching zero clears the running state and hands completion to FinishedTimer.
+        /// at zero. Reaching zero while running clears the running state and hands completion to
+        /// FinishedTimer; a timer set to zero by a stop finishes nothing.
         /// </summary>
         public bool OnTimerTick()
         {
@@ -877,8 +885,9 @@ namespace EvleDor
             if (!_isTimerRunnning || Timer == TimeSpan.FromSeconds(0))
             {
                 Status = MachineStatus.Stop;
+                _isTimerLoopRunning = false;
 
-                if (Timer == TimeSpan.FromSeconds(0))
+                if (_isTimerRunnning)
                 {
                     _isTimerRunnning = false;
                     Settings.Current.IsStepRunning = false;

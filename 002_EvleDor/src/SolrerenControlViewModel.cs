@@ -96,6 +96,10 @@ namespace EvleDor
                 OnPropertyChanged("StartColor");
                 OnPropertyChanged("IsBeginResumeDisabled");
             });
+            MessagingCenter.Subscribe<MessageBroadcaster>(this, "machinepower", (a) =>
+            {
+                OnPropertyChanged("Power");
+            });
             MessagingCenter.Subscribe<MessageBroadcaster>(this, "machinetstatus", (a) =>
             {
                 Refresh();
@@ -133,6 +137,7 @@ namespace EvleDor
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "machinetimer");
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "machinespeed"); 
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "machinetemperature");
+            MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "machinepower");
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "machinetstatus");
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "set_recipe");
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, "connection");

@@ -108,9 +108,22 @@ namespace EvleDor.Tests
             using (var picture = SkiaSharp.SKBitmap.Decode(await http.GetByteArrayAsync(Settings.Current.User.Profile.ProfilePicture)))
                 Assert.Equal(640, picture.Width);
 
+            var user = Settings.Current.User;
             await app.Menu(8);
             await app.Until(() => app.Front is LoginMenuPage, "the welcome screen after logging out");
             Assert.Null(Settings.Current.User);
+            // The sync's products request, sent just before the logout and refused after it, is no error.
+            Backend.Hold(true);
+            var products = await app.OnUi(() =>
+            {
+                Settings.Current.User = user;
+                var request = app.App.DataService.GetUserProducts();
+                Settings.Current.User = null;
+                return request;
+            });
+            Backend.Hold(false);
+            Assert.Null(await products);
+            Assert.Null(await app.OnUi(() => app.Dialog));
             await app.SignIn("eva@example.org", "secret2");
 
             await app.Menu(4);

@@ -74,6 +74,9 @@ namespace EvleDor.Tests
             http.PostAsync($"http://127.0.0.1:{Port}/auth/register", body).Result.EnsureSuccessStatusCode();
         }
 
+        /// <summary>Stops the backend's process, or lets it go on: meanwhile a request waits for its answer.</summary>
+        public static void Hold(bool held) => Process.Start("kill", $"-{(held ? "STOP" : "CONT")} {process.Id}").WaitForExit();
+
         public static void Stop()
         {
             if (process != null && !process.HasExited)

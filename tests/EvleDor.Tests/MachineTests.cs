@@ -36,6 +36,7 @@ namespace EvleDor.Tests
             await app.Tap(panel, "CommandTemperature");
             await app.Pick(Text("LabelTemp"), "65");
             await app.Until(() => Machine.Temperature == 65 && Machine.Power == 6, "65 degrees and power 6 on the machine");
+            await app.Until(() => app.Front.Descendants().OfType<Xamarin.Forms.Button>().Where(b => b.Command == panel.CommandPower).All(b => b.Text == "6"), "power 6 on the panel");
 
             var timer = await app.SetTimer(panel, TimeSpan.FromMinutes(2));
             await app.Until(() => Machine.Timer == TimeSpan.FromMinutes(2) && !timer.IsVisible, "the timer on the machine");

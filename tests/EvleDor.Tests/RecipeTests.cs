@@ -45,7 +45,8 @@ namespace EvleDor.Tests
             var search = (SearchViewModel)app.Front.BindingContext;
             await app.Until(() => search.Filters?.Count == 7, "the search sections");
             await app.Enter(Text("SearchPlaceholder"), "lentilles");
-            await app.OnUi(() => search.Filters.SelectMany(f => f.List).First(o => o.Category.Id == "facile").IsSelected = true);
+            // Two courses, then a section with one tick after them.
+            await app.OnUi(() => search.Filters.SelectMany(f => f.List).Where(o => new[] { "plats", "desserts", "facile" }.Contains(o.Category.Id)).ToList().ForEach(o => o.IsSelected = true));
             Assert.Equal("Facile", await app.OnUi(() => search.Filters.Single(f => f.List.Any(o => o.Category.Id == "facile")).Details));
             await app.TapButton(Text("MessageButtonOK"));
             await app.Until(() => app.Front is RecipesPage && Names(vm)?.SequenceEqual(new[] { "Salade de lentilles" }) == true, "the search result");
@@ -62,7 +63,15 @@ namespace EvleDor.Tests
             Backend.Register("cook@example.org", "secret1");
             var app = await RunningApp.Start();
             await app.SignIn("cook@example.org", "secret1");
-            var list = await app.OpenRecipe("1");
+            var list = await app.OpenRecipe("4");
+            var tiramisu = (RecipeDetailsPage)app.Front;
+            await app.OnUi(() => tiramisu.CommandDownload.Execute(null));
+            await app.Until(() => !((RecipeDetailsViewModel)tiramisu.BindingContext).IsBusy, "the download of a recipe without steps");
+            Assert.True(await app.OnUi(() => tiramisu.ToolbarItems.Single(i => i.Command == tiramisu.CommandDownload).IsEnabled));
+            Assert.True(await app.Back());
+            await app.Until(() => app.Front is RecipesPage, "the list");
+            await app.OnUi(() => list.SelectedRecipe = list.Recipes.Single(r => r.Id == "1"));
+            await app.Until(() => app.Front is RecipeDetailsPage p && p != tiramisu, "the recipe");
             var page = app.Front;
             var vm = (RecipeDetailsViewModel)page.BindingContext;
             Assert.Equal(new[] { "• 600 g de potiron", "• 1 oignon", "• 50 cl de bouillon" }, vm.Ingredients);

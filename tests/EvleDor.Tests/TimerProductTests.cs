@@ -33,10 +33,19 @@ namespace EvleDor.Tests
             await app.Tap(panel, "CommandBeginResumePause");
             await app.Tap(panel, "CommandBeginResumePause");
             await app.Until(() => app.App.SmartCookService.Status == MachineStatus.TimerMode, "the timer resumed at once");
+            var resumed = await app.OnUi(() => app.App.SmartCookService.Timer);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            await app.Until(() => app.App.SmartCookService.Timer <= resumed - TimeSpan.FromSeconds(4), "4 s counted down");
+            Assert.True(watch.ElapsedMilliseconds > 2500, "one countdown after the quick resume");
             await app.Tap(panel, "CommandStopReset");
             await app.Answer(Text("MessageButtonYes"));
 
+            // A tick due after the countdown's pending one: the stop finished nothing.
+            var ticked = new TaskCompletionSource();
+            await app.OnUi(() => Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), () => { ticked.SetResult(); return false; }));
+            await ticked.Task;
             var alarm = Android.Media.RingtoneManager.GetRingtone(Application.Context, null);
+            Assert.False(await app.OnUi(() => app.Dialog != null || alarm.IsPlaying));
             await StartTimer(1);
             await app.Until(() => app.Dialog != null && alarm.IsPlaying, "the alarm with the time-done dialog");
             Assert.Contains(Text("MessageTimeDone"), await app.Answer(Text("MessageButtonOK")));
