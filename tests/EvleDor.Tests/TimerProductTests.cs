@@ -33,8 +33,8 @@ namespace EvleDor.Tests
             await app.Tap(panel, "CommandBeginResumePause");
             await app.Tap(panel, "CommandBeginResumePause");
             await app.Until(() => app.App.SmartCookService.Status == MachineStatus.TimerMode, "the timer resumed at once");
-            var resumed = await app.OnUi(() => app.App.SmartCookService.Timer);
             var watch = System.Diagnostics.Stopwatch.StartNew();
+            var resumed = await app.OnUi(() => app.App.SmartCookService.Timer);
             await app.Until(() => app.App.SmartCookService.Timer <= resumed - TimeSpan.FromSeconds(4), "4 s counted down");
             Assert.True(watch.ElapsedMilliseconds > 2500, "one countdown after the quick resume");
             await app.Tap(panel, "CommandStopReset");
