@@ -219,7 +219,8 @@ namespace EvleDor.Tests
             await Enter(Text("LoginPlaceholderEmail"), email);
             await Enter(Text("LoginPlaceholderPassword"), password);
             await TapButton(Text("LoginButtonEnterText"));
-            await Until(() => Front is HomePage, "the home page");
+            // The sync that the login starts has ended before the next step.
+            await Until(() => Front is HomePage && App.DataService.IsSyncCompleted, "the synced home page");
         }
 
         /// <summary>Taps the side menu's entry with that tag.</summary>
