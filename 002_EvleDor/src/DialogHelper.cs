@@ -37,6 +37,8 @@ namespace EvleDor
             // The button handlers are the only code that completes this task, and the caller's
             // await resumes on one of them.
             var tsc = new TaskCompletionSource<bool>();
+            // Set by the first tap on a button, so a later tap neither pops again nor answers.
+            var closing = false;
 
             //title label
             var TitleLable = new Label
@@ -91,10 +93,11 @@ namespace EvleDor
             // away.
             btnCancel.Clicked += async (s, args) =>
             {
+                if (closing)
+                    return;
+                closing = true;
                 // Close the popup page.
                 await navigation.PopPopupAsync();
-                // TrySetResult does not throw if the task already has a result. A second tap, or a
-                // tap on the other button during the pop, is ignored and the first answer stands.
                 tsc.TrySetResult(false);
             };
             Grid.SetColumn(btnCancel, 0);
@@ -116,10 +119,11 @@ namespace EvleDor
 
             btnOK.Clicked += async (s, args) =>
             {
+                if (closing)
+                    return;
+                closing = true;
                 // Close the popup page.
                 await navigation.PopPopupAsync();
-                // Also a TrySetResult call. Whichever button completes the task first decides the
-                // returned value.
                 tsc.TrySetResult(true);
             };
             Grid.SetColumn(btnOK, 1);
@@ -204,6 +208,8 @@ namespace EvleDor
             popupPage.CloseWhenBackgroundIsClicked = false;
 
             var tsc = new TaskCompletionSource<bool>();
+            // Set by the first tap on a button, so a later tap neither pops again nor answers.
+            var closing = false;
 
             //title label
             var TitleLable = new Label
@@ -266,6 +272,9 @@ namespace EvleDor
             };
             btnCancel.Clicked += async (s, args) =>
             {
+                if (closing)
+                    return;
+                closing = true;
                 // Close the popup page.
                 await navigation.PopPopupAsync();
                 tsc.TrySetResult(false);
@@ -290,6 +299,9 @@ namespace EvleDor
 
             btnOK.Clicked += async (s, args) =>
             {
+                if (closing)
+                    return;
+                closing = true;
                 // Close the popup page.
                 await navigation.PopPopupAsync();
                 tsc.TrySetResult(true);
@@ -449,6 +461,8 @@ namespace EvleDor
             popupPage.CloseWhenBackgroundIsClicked = false;
 
             var tsc = new TaskCompletionSource<bool>();
+            // Set by the first tap on a button, so a later tap neither pops again nor answers.
+            var closing = false;
 
             //title label
             var TitleLable = new Label
@@ -509,6 +523,9 @@ namespace EvleDor
 
             btnOK.Clicked += async (s, args) =>
             {
+                if (closing)
+                    return;
+                closing = true;
                 // Close the popup page.
                 await navigation.PopPopupAsync();
                 tsc.TrySetResult(true);
@@ -569,6 +586,8 @@ namespace EvleDor
             popupPage.CloseWhenBackgroundIsClicked = false;
 
             var tsc = new TaskCompletionSource<string>();
+            // Set by the first tap on a button, so a later tap neither pops again nor answers.
+            var closing = false;
 
             //title label
             var TitleLable = new Label
@@ -625,6 +644,9 @@ namespace EvleDor
             };
             btnCancel.Clicked += async (s, args) =>
             {
+                if (closing)
+                    return;
+                closing = true;
                 // Close the popup page.
                 await navigation.PopPopupAsync();
                 // null marks the cancel case. It is the only way this method hands back null on
@@ -649,6 +671,9 @@ namespace EvleDor
 
             btnOK.Clicked += async (s, args) =>
             {
+                if (closing)
+                    return;
+                closing = true;
                 // Close the popup page.
                 await navigation.PopPopupAsync();
                 // The text is read only after the popup has been popped, and it is returned as it

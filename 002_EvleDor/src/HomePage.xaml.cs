@@ -74,7 +74,9 @@ namespace EvleDor
 
             (App.Current as App).CurrentPage = this;
 
-            grdMySolreren.SizeChanged += GrdMySolreren_SizeChanged;
+            // Attached only until the tile's image is set, and detached in OnDisappearing.
+            if (imgMySolreren.Source == null)
+                grdMySolreren.SizeChanged += GrdMySolreren_SizeChanged;
 
             // These subscriptions are removed in OnDisappearing, so each appearance adds them back
             // exactly once.
@@ -164,6 +166,7 @@ namespace EvleDor
                 solreren.OnDisappearing();
 
             vm.PropertyChanged -= Vm_PropertyChanged;
+            grdMySolreren.SizeChanged -= GrdMySolreren_SizeChanged;
         }
 
         public override bool BackKeyPressed()

@@ -44,17 +44,15 @@ namespace EvleDor
         public Command NavigateToBlog
             => _navigateToBlog ?? (_navigateToBlog = new Command((o) =>
             {
-                // Only the guest branch checks for a null user; for any other user the token and
-                // email are read directly.
-                if (Settings.Current.User != null && Settings.Current.User.IsGuest)
+                // With no user, as for a guest, the plain blog opens; a signed-in user's token and
+                // email are escaped into the query.
+                if (Settings.Current.User == null || Settings.Current.User.IsGuest)
                 {
                     Device.OpenUri(new Uri(ComeOutDataService.BlogAddress));
                 }
                 else
                 {
-                    // Token and email are concatenated into the query without URL encoding, so
-                    // characters such as '+' or '&' in them change the query.
-                    Device.OpenUri(new Uri("https://www.recipeportal.example/authbytoken/?token=" + Settings.Current.User.Token + "&username=" + Settings.Current.User.Email + "&redirect=home"));
+                    Device.OpenUri(new Uri("https://www.recipeportal.example/authbytoken/?token=" + Uri.EscapeDataString(Settings.Current.User.Token) + "&username=" + Uri.EscapeDataString(Settings.Current.User.Email) + "&redirect=home"));
                 }
             }, (o) => true));
         
@@ -77,10 +75,8 @@ namespace EvleDor
             // The program image is picked once per view model lifetime; later refreshes keep it.
             if (ImageProgram == null)
             {
-                // Random.Next excludes its upper bound, so with Count - 1 the last program is
-                // never chosen; with 19 programs the index is 0 to 17. A list of one gives
-                // Next(0), which returns 0; an empty list throws.
-                ImageProgram = SmartCookService.Programs[rnd.Next(SmartCookService.Programs.Count - 1)].Image;
+                // Random.Next excludes its upper bound, so any program can be chosen.
+                ImageProgram = SmartCookService.Programs[rnd.Next(SmartCookService.Programs.Count)].Image;
             }
 
             var rec = await DataService.DbConn.QueryAsync<DBRecipe>($"SELECT * from DBRecipe Where UserId IN ('24','546','68','69','28') AND ImageLink IS NOT NULL AND ImageLink<>'' ORDER BY RANDOM () LIMIT 1");

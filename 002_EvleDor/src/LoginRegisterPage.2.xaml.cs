@@ -127,7 +127,7 @@ namespace EvleDor
 
             formGrid.Children.Add(CreateIcon("ic_bday"), 0, 7);
             pickerBDay = new DatePicker { Opacity = 0 };
-            formGrid.Children.Add(pickerBDay);
+            formGrid.Children.Add(pickerBDay, 1, 7);
             var birthdayEntry = CreateEntry("BirthdayText", Keyboard.Default, null);
             birthdayEntry.Focused += Handle_Focused;
             formGrid.Children.Add(birthdayEntry, 1, 7);

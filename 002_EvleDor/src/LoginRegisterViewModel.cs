@@ -159,8 +159,7 @@ namespace EvleDor
             {
                 if (string.IsNullOrEmpty(this.Password))
                     return null;
-                // Length alone does not block RegisterCommand; CanExecute checks only non-empty
-                // fields and matching passwords.
+                // RegisterCommand's CanExecute blocks the same short or mismatched password.
                 if (this.Password.Length <6)
                 {
                     return AppResources.MessageErrorPasswordTooShort;
@@ -322,7 +321,7 @@ namespace EvleDor
                 return false;
             if (string.IsNullOrEmpty(this.Email))
                 return false;
-            if (string.IsNullOrEmpty(this.Password))
+            if (string.IsNullOrEmpty(this.Password) || this.Password.Length < 6)
                 return false;
             if (string.IsNullOrEmpty(this.ConfirmPassword))
                 return false;

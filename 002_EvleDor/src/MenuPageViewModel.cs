@@ -117,16 +117,15 @@ namespace EvleDor
 								break;
 							case 6:
 								MessagingCenter.Send(MessageBroadcaster.Instance, "navigate_to_page_index", AppPage.Blog);
-								// Guests open the plain blog address; signed-in users are passed
+								// Guests, like no user, open the plain blog address; signed-in users are passed
 								// through with token, email and UI language.
-								if (Settings.Current.User != null && Settings.Current.User.IsGuest)
+								if (Settings.Current.User == null || Settings.Current.User.IsGuest)
 								{
                                     Device.OpenUri(new Uri(ComeOutDataService.BlogAddress));
 								}
                                 else
 								{
-                                    // A null user reaches this branch and would throw on Token.
-                                    Device.OpenUri(new Uri(String.Concat("https://www.smartkitchen.example/authbytoken/?token=", Settings.Current.User.Token, "&username=", Settings.Current.User.Email, "&redirect=home" + "&lang=" + Resx.AppResources.Culture.TwoLetterISOLanguageName)));
+                                    Device.OpenUri(new Uri(String.Concat("https://www.smartkitchen.example/authbytoken/?token=", Uri.EscapeDataString(Settings.Current.User.Token), "&username=", Uri.EscapeDataString(Settings.Current.User.Email), "&redirect=home" + "&lang=" + Resx.AppResources.Culture.TwoLetterISOLanguageName)));
 								}
 								break;
 							case 7:
@@ -138,7 +137,7 @@ namespace EvleDor
                         break;
                     case 9:
                         {
-                            if (Settings.Current.User != null && Settings.Current.User.IsGuest)
+                            if (Settings.Current.User == null || Settings.Current.User.IsGuest)
                             {
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
@@ -150,7 +149,7 @@ namespace EvleDor
                                 MessagingCenter.Send(MessageBroadcaster.Instance, "navigate_to_page_index", AppPage.ProposeARecipe);
                                 // Navigation is announced first, then the proposal site opens with
                                 // the user's token and language.
-                                Device.OpenUri(new Uri(String.Concat("https://www.smartkitchen.example/authbytoken/?token=", Settings.Current.User.Token, "&username=", Settings.Current.User.Email, "&redirect=propose" + "&lang=" + Resx.AppResources.Culture.TwoLetterISOLanguageName)));
+                                Device.OpenUri(new Uri(String.Concat("https://www.smartkitchen.example/authbytoken/?token=", Uri.EscapeDataString(Settings.Current.User.Token), "&username=", Uri.EscapeDataString(Settings.Current.User.Email), "&redirect=propose" + "&lang=" + Resx.AppResources.Culture.TwoLetterISOLanguageName)));
                             }
                             break;
                         }

@@ -141,7 +141,8 @@ namespace EvleDor
                     ProfileImage = ImageSource.FromUri(new Uri(imageURL));
                 }
 
-                bool errors = false;
+                // A picked photo still held as a stream was not uploaded.
+                bool errors = ProfileImage is StreamImageSource;
 
                 // The profile is sent only when a field differs from the stored profile or a photo
                 // was uploaded; a password-only change skips it.
@@ -212,8 +213,10 @@ namespace EvleDor
                 }
             }, (o) =>
             {
-                // Any differing profile field enables saving even when the password fields are
-                // invalid; the update then also tries the invalid password.
+                // A new password blocks saving until it has at least 6 characters and equals the
+                // confirmation; then any differing profile field enables saving.
+                if (!string.IsNullOrEmpty(Password) && (Password.Length < 6 || Password != ConfirmPassword))
+                    return false;
                 if (FirstName != Settings.Current.User.Profile.FirstName)
                     return true;
                 if (LastName != Settings.Current.User.Profile.LastName)
@@ -276,7 +279,7 @@ namespace EvleDor
                         // If resizing fails, the raw photo bytes are kept for upload but
                         // ProfileImage is not replaced, so this photo alone does not enable
                         // saving.
-                        var img = photo.GetStream();
+                        using var img = photo.GetStream();
                         _image = new byte[img.Length];
                         // A single ReadAsync may return fewer bytes than requested; the result is
                         // not checked.

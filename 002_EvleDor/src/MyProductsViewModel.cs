@@ -54,8 +54,9 @@ namespace EvleDor
                         // all the details page opens.
                         if (Helpers.Settings.Current.User != null && Helpers.Settings.Current.User.IsGuest) // guest just open URL
                         {
-                            if (!string.IsNullOrEmpty(value.MoreInfo))
-                                Device.OpenUri(new Uri(value.MoreInfo));
+                            // A missing, relative or malformed link opens nothing.
+                            if (Uri.TryCreate(value.MoreInfo, UriKind.Absolute, out var uri))
+                                Device.OpenUri(uri);
                         }
                         else
                         {

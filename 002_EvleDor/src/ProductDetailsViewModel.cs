@@ -67,6 +67,7 @@ namespace EvleDor
 				return _commandUpdate ?? (_commandUpdate = new Command (async (o) => 
 					{
 						IsBusy = true;
+						var old = (Product.UserHasProduct, Product.Machine_SN, Product.PurchaseDate);
 						Product.UserHasProduct = HasProduct;
 						Product.Machine_SN = SerialNumber;
 						// MinValue is stored as null so an unset date is not sent as a real date.
@@ -74,11 +75,13 @@ namespace EvleDor
 
 						var success = await DataService.UpdateProduct(Product);
 
-						// The local database is written only after the server accepts the change,
-						// so a failed call keeps the old stored values and the command stays
-						// enabled.
+						// The local database is written only after the server accepts the change;
+						// a failed call puts the old values back, so the command stays enabled.
 						if(success) {
 							await DataService.DbConn.UpdateAsync(Product);
+						}
+						else {
+							(Product.UserHasProduct, Product.Machine_SN, Product.PurchaseDate) = old;
 						}
 						IsBusy = false;
 					}, (o) => {

@@ -53,10 +53,11 @@ namespace EvleDor
             {
                 Comments = await DataService.GetRecipeComments(_recipe.Id);
 
-                // Steps are refreshed only for recipes that already have steps stored locally.
+                // Steps are refreshed only for recipes that already have steps stored locally; a
+                // failed fetch keeps them.
                 if (IsDownloaded)
                 {
-                    await DataService.GetRecipeSteps(_recipe.Id);
+                    Operations = await DataService.GetRecipeSteps(_recipe.Id) ?? Operations;
                 }
             }
 

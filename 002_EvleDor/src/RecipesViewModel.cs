@@ -280,16 +280,16 @@ namespace EvleDor
                 if (!string.IsNullOrEmpty(SearchViewModel.SearchFilter.SearchText))
                 {
                     var sb = new StringBuilder("(");
-                    // Each comma-separated term is matched against both Name and Ingredients, and
-                    // every LIKE gets its own argument, so one term adds two placeholders and two
-                    // arguments.
+                    // Each comma-separated term, trimmed, is matched against both Name and
+                    // Ingredients, and every LIKE gets its own argument, so one term adds two
+                    // placeholders and two arguments.
                     var searchArray = SearchViewModel.SearchFilter.SearchText.Split(',', StringSplitOptions.None);
                     foreach (var item in searchArray)
                     {
                         sb.Append("Name LIKE ? OR ");
-                        searchArgs.Add("%" + item + "%");
+                        searchArgs.Add("%" + item.Trim() + "%");
                         sb.Append("Ingredients LIKE ? OR ");
-                        searchArgs.Add("%" + item + "%");
+                        searchArgs.Add("%" + item.Trim() + "%");
                     }
                     // Removes the trailing "OR " so the group ends in "?" before the closing
                     // parenthesis.

@@ -160,6 +160,10 @@ namespace EvleDor
             // true and the main page unchanged.
             await vm.DataService.UserLogout(false);
             vm.IsBusy = false;
+            // The next sign-in builds a new root page; this one stops handling messages.
+            MessagingCenter.Unsubscribe<MessageBroadcaster, AppPage>(this, "navigate_to_page_index");
+            MessagingCenter.Unsubscribe<MessageBroadcaster, Program>(this, "set_program");
+            MessagingCenter.Unsubscribe<MessageBroadcaster, DBRecipe>(this, "set_recipe");
             Application.Current.MainPage = new LoginMenuPage();
         }
 

@@ -58,7 +58,7 @@ namespace EvleDor
                             if (Permissions.ShouldShowRationale<Permissions.StorageWrite>())
                             {
                                 // Prompt the user with additional information as to why the permission is needed
-                                await DialogHelper.AlertAsync("Need storage for debugging", "Need location", Application.Current.MainPage.Navigation);
+                                await DialogHelper.AlertAsync("Need storage for debugging", "Need storage", Application.Current.MainPage.Navigation);
                             }
 
                             status = await Permissions.RequestAsync<Permissions.StorageWrite>();

@@ -232,7 +232,7 @@ namespace EvleDor
         bool _machineHadError;
 
         bool _noPopup;
-        bool _isUpdatingStatusFrame = true;
+        bool _isUpdatingStatusFrame;
 
         /// <summary>
         /// Order matters. First-frame sync runs before the state is taken over, status comes before

@@ -232,6 +232,9 @@ namespace EvleDor
         }
         public void OnDisappearing()
         {
+            // The dial stops turning while hidden; OnAppearing starts it again.
+            _isAnimating = false;
+            imgDialer.CancelAnimations();
 
             // Both "openpicker" subscriptions must be removed by their own argument types;
             // removing one leaves the other active.

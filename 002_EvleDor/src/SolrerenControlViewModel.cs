@@ -181,9 +181,9 @@ namespace EvleDor
         {
             if (SmartCookService.RecipeStep == -1)
                 return false;
-            // This check differs from the one in Next: it blocks coded recipes when the machine is
-            // not connected and not stopped.
-            if (SmartCookService.Recipe != null && BleDeviceService.CurrentConnectionState != ConnectionState.Connected && SmartCookService.Recipe.CodedRecipe && SmartCookService.Status != MachineStatus.Stop)
+            // As in Next, a coded recipe on a connected machine may only be stepped back while the
+            // machine is stopped.
+            if (SmartCookService.Recipe != null && BleDeviceService.CurrentConnectionState == ConnectionState.Connected && SmartCookService.Recipe.CodedRecipe && SmartCookService.Status != MachineStatus.Stop)
             {
                 return false;
             }
@@ -272,9 +272,9 @@ namespace EvleDor
 
         public Command CommandBeginResumePause => _commandBeginResumePause ?? (_commandBeginResumePause = new Command(async (o) =>
         {
-            // Without a connection a recipe runs on the local timer, so a zero timer is rejected
-            // before anything starts.
-            if (SmartCookService.Recipe != null && BleDeviceService.CurrentConnectionState != ConnectionState.Connected)
+            // Without a connection an uncoded recipe runs on the local timer, so a zero timer is
+            // rejected before anything starts; a coded recipe needs the machine.
+            if (SmartCookService.Recipe != null && !SmartCookService.Recipe.CodedRecipe && BleDeviceService.CurrentConnectionState != ConnectionState.Connected)
             {
                 if (SmartCookService.Timer == TimeSpan.FromSeconds(0))
                 {

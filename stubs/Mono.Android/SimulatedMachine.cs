@@ -5,6 +5,7 @@
 // counts its timer down while running and sends the program-ended frame at zero. Choosing a program loads that
 // program's preset speed, temperature, power and timer, and a stop command drops program, speed, temperature and
 // power (the timer stays), as the app expects of the machine. An error stops it: the error frame, then a status frame.
+// A test can have the stack refuse writes (WritesToRefuse), as Android does while another GATT operation is pending.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,6 +58,8 @@ namespace Android.Bluetooth
         public TimeSpan Timer { get; private set; }
         /// <summary>0 Stop, 1 Run, 2 Pause, 3 Standby, 4 TimerMode.</summary>
         public byte Status { get; private set; }
+        /// <summary>How many of the next writes the stack refuses, as with another GATT operation pending.</summary>
+        public int WritesToRefuse { get; set; }
 
         /// <summary>Every command written by the app, oldest first.</summary>
         public List<byte[]> Commands { get; } = new List<byte[]>();
@@ -83,6 +86,7 @@ namespace Android.Bluetooth
                 notifying = false;
                 Program = Speed = Temperature = Power = Status = 0;
                 Timer = TimeSpan.Zero;
+                WritesToRefuse = 0;
                 Commands.Clear();
             }
             if (link != null)
@@ -414,6 +418,11 @@ namespace Android.Bluetooth
         {
             if (characteristic != Uart)
                 return false;
+            if (machine.WritesToRefuse > 0)
+            {
+                machine.WritesToRefuse--;
+                return false;
+            }
             machine.Write(this, characteristic.GetValue().ToArray());
             return true;
         }

@@ -98,6 +98,7 @@ namespace EvleDor.Tests
             var account = app.Front.BindingContext;
             await app.OnUi(() => ((MyAccountViewModel)account).FirstName = "Eva");
             await app.OnUi(() => ((MyAccountViewModel)account).Password = "secret2");
+            Assert.False(await app.OnUi(() => ((MyAccountViewModel)account).UpdateCommand.CanExecute(null)), "a password without its confirmation");
             await app.OnUi(() => ((MyAccountViewModel)account).ConfirmPassword = "secret2");
             await app.Tap(account, "PickImageCommand");
             await app.Until(() => ((MyAccountViewModel)account).ProfileImage is Xamarin.Forms.StreamImageSource, "the picked picture");
@@ -107,6 +108,16 @@ namespace EvleDor.Tests
             using (var http = new System.Net.Http.HttpClient())
             using (var picture = SkiaSharp.SKBitmap.Decode(await http.GetByteArrayAsync(Settings.Current.User.Profile.ProfilePicture)))
                 Assert.Equal(640, picture.Width);
+
+            // A picture alone that the backend never gets is no update.
+            await app.Tap(account, "PickImageCommand");
+            await app.Until(() => ((MyAccountViewModel)account).ProfileImage is Xamarin.Forms.StreamImageSource, "the picture picked again");
+            Backend.Stop();
+            await app.Tap(account, "UpdateCommand");
+            await app.Until(() => !((MyAccountViewModel)account).IsBusy && app.Dialog != null, "the failed update");
+            Assert.Contains(Text("MessageOfflineText"), await app.Answer(Text("MessageButtonOK")));
+            Assert.Null(await app.OnUi(() => app.Dialog));
+            Backend.Register("eva@example.org", "secret2");
 
             var user = Settings.Current.User;
             await app.Menu(8);

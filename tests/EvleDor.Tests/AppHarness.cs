@@ -197,15 +197,17 @@ namespace EvleDor.Tests
             value.Execute(parameter);
         });
 
-        /// <summary>Waits for a dialog and taps its button with that text.</summary>
-        public async Task<string> Answer(string button)
+        /// <summary>Waits for a dialog and taps its button with that text, that many times at once.</summary>
+        public async Task<string> Answer(string button, int taps = 1)
         {
             await Until(() => Dialog != null, "a dialog");
             return await OnUi(() =>
             {
                 var dialog = Dialog;
                 var text = string.Join(" | ", dialog.Descendants().OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t)));
-                dialog.Descendants().OfType<Button>().First(b => b.Text == button).SendClicked();
+                var tapped = dialog.Descendants().OfType<Button>().First(b => b.Text == button);
+                for (var i = 0; i < taps; i++)
+                    tapped.SendClicked();
                 return text;
             });
         }

@@ -32,6 +32,11 @@ namespace EvleDor.Tests
             await app.Tap(panel, "CommandSpeed");
             await app.Pick(Text("LabelSpeed"), "5");
             await app.Until(() => Machine.Speed == 5 && panel.Speed == 5, "speed 5 on the machine");
+            // A write the stack refuses fails, and the next commands still go.
+            Machine.WritesToRefuse = 1;
+            await app.Tap(panel, "CommandSpeed");
+            await app.Pick(Text("LabelSpeed"), "3");
+            await app.Until(() => Machine.WritesToRefuse == 0, "the refused write");
 
             await app.Tap(panel, "CommandTemperature");
             await app.Pick(Text("LabelTemp"), "65");
@@ -73,8 +78,13 @@ namespace EvleDor.Tests
             await SetTimer(TimeSpan.FromMinutes(1));
             await app.Tap(panel, "CommandBeginResumePause");
             await app.Until(() => Machine.Status == 1 && app.App.SmartCookService.Status == MachineStatus.Run, "the machine running again");
+            await app.Tap(panel, "CommandStopReset");
+            await app.Until(() => app.Dialog != null, "the stop confirmation");
             Machine.RaiseError(2);
-            Assert.Contains(Text("E2Reason"), await app.Answer(Text("MessageButtonOK")));
+            await app.Until(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 2, "the error over the confirmation");
+            // A double tap on the error's OK closes the error alone.
+            Assert.Contains(Text("E2Reason"), await app.Answer(Text("MessageButtonOK"), taps: 2));
+            Assert.Contains(Text("SolreRenMessageConfirmStop"), await app.Answer(Text("MessageButtonNo")));
             await app.Until(() => panel.BeginPauseName == "START", "the panel stopped by the error");
             await app.Stop();
         }
@@ -111,7 +121,31 @@ namespace EvleDor.Tests
             Assert.Null(EvleDor.Helpers.Settings.Current.Device);
             await app.Stop();
         }
-    
+
+        [Fact]
+        public async Task AProgramPickedOnceConnectedDropsTheUncodedRecipeStartedBefore()
+        {
+            Backend.Register("salad@example.org", "secret1");
+            var app = await RunningApp.Start();
+            await app.SignIn("salad@example.org", "secret1");
+            await app.OpenRecipe("3");
+            var details = (RecipeDetailsPage)app.Front;
+            await app.OnUi(() => details.CommandDownload.Execute(null));
+            await app.Until(() => ((RecipeDetailsViewModel)details.BindingContext).IsDownloaded, "the downloaded steps");
+            await app.Tap(details.BindingContext, "CommandStart");
+            Assert.Contains("Cuire les lentilles 20 minutes.", await app.Answer(Text("ButtonSetTimer")));
+            await app.Until(() => app.Front is MySolrerenPage, "the control panel");
+            var panel = (SolrerenControlViewModel)app.Front.BindingContext;
+
+            await app.ConnectMachine();
+            await app.Tap(panel, "NavigateToPrograms");
+            await app.Until(() => app.Front is ProgramsPage, "the programs");
+            await app.OnUi(() => ((ProgramsViewModel)app.Front.BindingContext).SelectedProgram = app.App.SmartCookService.Programs[0]);
+            await app.Until(() => app.Front is MySolrerenPage && Machine.Program == 1, "the program on the machine");
+            Assert.Null(app.App.SmartCookService.Recipe);
+            await app.Stop();
+        }
+
         [Fact]
         public async Task StartADownloadedRecipeAndRunItsStepsOnTheMachine()
         {
@@ -136,6 +170,15 @@ namespace EvleDor.Tests
             await app.Tap(panel, "CommandRecipeNext");
             Assert.Contains("Mixer le velouté.", await app.Answer(Text("MessageButtonCancel")));
             Assert.Equal(2, EvleDor.Helpers.Settings.Current.RecipeCurrentStep);
+            await app.Tap(panel, "CommandRecipePrevious");
+            Assert.Contains("Ajouter le potiron et le bouillon, cuire.", await app.Answer(Text("MessageButtonOK")));
+            await app.Until(() => Machine.Status == 1 && app.App.SmartCookService.Status == MachineStatus.Run, "the second step running");
+            Assert.False(await app.OnUi(() => panel.CommandRecipePrevious.CanExecute(null) || panel.CommandRecipeNext.CanExecute(null)));
+
+            await app.OnUi(() => ScannerViewModel.Instance.DisconnectCommand.Execute(null));
+            await app.Until(() => !Machine.IsConnected, "the machine disconnected");
+            await app.Tap(panel, "CommandBeginResumePause");
+            Assert.Contains(Text("SolreRenMessageDeviceNotConnected"), await app.Answer(Text("MessageButtonOK")));
             await app.Stop();
         }
     }

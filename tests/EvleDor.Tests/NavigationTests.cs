@@ -45,7 +45,7 @@ namespace EvleDor.Tests
             await app.Menu(6);
             await app.Menu(9);
             await app.Until(() => Opened().Count(u => u.Contains("token=" + token)) == 2, "the portal addresses");
-            Assert.Contains(Opened(), u => u.Contains("redirect=home") && u.Contains("username=web@example.org"));
+            Assert.Contains(Opened(), u => u.Contains("redirect=home") && u.Contains("username=web%40example.org"));
             Assert.Contains(Opened(), u => u.Contains("redirect=propose"));
 
             await app.Menu(7);

@@ -54,6 +54,13 @@ namespace EvleDor.Tests
 
             await app.Tap(vm, "CancelCommand");
             await app.Until(() => Names(vm)?.Length == 4 && !vm.IsSearchVisible, "the list without the search");
+
+            // Each term after a comma and a space also matches a name that starts with it.
+            await app.Tap(vm, "CommandSearch");
+            await app.Until(() => app.Front is SearchPage, "the search page again");
+            await app.Enter(Text("SearchPlaceholder"), "potiron, salade");
+            await app.TapButton(Text("MessageButtonOK"));
+            await app.Until(() => app.Front is RecipesPage && Names(vm)?.SequenceEqual(new[] { "Salade de lentilles", "Velouté de potiron" }) == true, "the two terms' recipes");
             await app.Stop();
         }
 

@@ -30,6 +30,15 @@ namespace EvleDor.Tests
             }
 
             await StartTimer(30);
+            var dial = await app.OnUi(() => (Xamarin.Forms.Image)app.Front.Descendants().OfType<SolrerenControl>().Single().FindByName("imgDialer"));
+            await app.Until(() => dial.Rotation != 0, "the dial turning");
+            await app.Menu(0);
+            await app.Until(() => app.Front is HomePage && !Xamarin.Forms.AnimationExtensions.AnimationIsRunning(dial, "RotateTo"), "the hidden dial stopped");
+            var (rotation, left) = await app.OnUi(() => (dial.Rotation, app.App.SmartCookService.Timer));
+            await app.Until(() => app.App.SmartCookService.Timer <= left - TimeSpan.FromSeconds(2), "2 s counted down");
+            Assert.Equal(rotation, await app.OnUi(() => dial.Rotation));
+            await app.Menu(1);
+            await app.Until(() => app.Front is MySolrerenPage && dial.Rotation != rotation, "the dial turning again");
             await app.Tap(panel, "CommandBeginResumePause");
             await app.Tap(panel, "CommandBeginResumePause");
             await app.Until(() => app.App.SmartCookService.Status == MachineStatus.TimerMode, "the timer resumed at once");
@@ -104,6 +113,18 @@ namespace EvleDor.Tests
             Assert.Equal(("robot-cuiseur", "SN-42", new DateTime(2026, 3, 1).ToString("d")), (owned.Slug, owned.Machine_SN, owned.PurchaseDate));
             await app.OnUi(() => app.App.DataService.SyncDB(true));
             await app.Until(() => products.Products?.SingleOrDefault(p => p.UserHasProduct)?.Machine_SN == "SN-42", "the product kept by the backend");
+
+            // An update the backend never gets leaves the product as it was.
+            await app.OnUi(() => products.SelectedProduct = products.Products.Single(p => p.UserHasProduct));
+            await app.Until(() => app.Front is ProductDetailsPage, "the product again");
+            product = (ProductDetailsViewModel)app.Front.BindingContext;
+            await app.OnUi(() => product.SerialNumber = "SN-43");
+            Backend.Stop();
+            await app.Tap(product, "CommandUpdate");
+            Assert.Contains(Text("MessageOfflineText"), await app.Answer(Text("MessageButtonOK")));
+            await app.Until(() => !product.IsBusy, "the failed update");
+            Assert.Equal("SN-42", product.Product.Machine_SN);
+            Assert.True(await app.OnUi(() => product.CommandUpdate.CanExecute(null)));
             await app.Stop();
         }
     }

@@ -508,10 +508,12 @@ namespace EvleDor.Droid
 
                 _sendCompletition = new TaskCompletionSource<bool>();
                                                                      
-                BluetoothGatt.WriteCharacteristic(characteristic);
+                // A write the stack refuses gets no callback, so it fails here.
+                if (!BluetoothGatt.WriteCharacteristic(characteristic))
+                    _sendCompletition.TrySetResult(false);
 
-                // Completed by OnCharacteristicWrite, or with false by a disconnect; with neither,
-                // this await never returns and the semaphore stays held.
+                // Completed by OnCharacteristicWrite, by a refused write, or with false by a
+                // disconnect.
                 isSuccess = await _sendCompletition.Task;
 
                 var builder = new System.Text.StringBuilder();
