@@ -101,7 +101,8 @@ namespace EvleDor.Tests
             Backend.EnsureStarted();
             var running = new RunningApp { DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("evledor-").FullName };
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", running.DataFolder);
-            NewProcess();
+            // On the main thread, where the last run's machine frames are still being delivered.
+            await Ui.InvokeAsync(() => { NewProcess(); return true; });
             lock (Ui.UncaughtExceptions)
                 Ui.UncaughtExceptions.Clear();
             while (PopupNavigation.Instance.PopupStack.Count > 0)
