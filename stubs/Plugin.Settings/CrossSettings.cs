@@ -38,9 +38,11 @@ namespace Plugin.Settings
 
         Dictionary<string, JsonElement> Load()
         {
-            if (!File.Exists(FilePath))
+            // Read once: a test starting the next run points the data folder elsewhere meanwhile.
+            var path = FilePath;
+            if (!File.Exists(path))
                 return new Dictionary<string, JsonElement>();
-            return JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath)) ?? new Dictionary<string, JsonElement>();
+            return JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path)) ?? new Dictionary<string, JsonElement>();
         }
 
         void Save(Dictionary<string, JsonElement> values) => File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
