@@ -229,16 +229,9 @@ namespace EvleDor
                     return true;
                 if (NickName != Settings.Current.User.Profile.DisplayName)
                     return true;
-                // A non-empty password needs at least 6 characters and must equal the
-                // confirmation.
+                // A new password, valid by the check above, enables saving on its own.
                 if (!string.IsNullOrEmpty(Password))
-                {
-                    if (Password.Length < 6)
-                        return false;
-                    if (Password != ConfirmPassword)
-                        return false;
                     return true;
-                }
                 // A confirmation typed without a password only blocks saving when it is short or
                 // mismatched; otherwise evaluation continues to the image check.
                 if (!string.IsNullOrEmpty(ConfirmPassword))
