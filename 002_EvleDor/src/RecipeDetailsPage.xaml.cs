@@ -27,7 +27,7 @@ namespace EvleDor
 
             lstIngredients.ItemTemplate = CreateIngredientTemplate();
             lstOperations.ItemTemplate = CreateRecipeStepTemplate();
-            lstComments.ItemTemplate = new DataTemplate(new cc { parentValues = new object[] { this } }.LoadDataTemplate);
+            lstComments.ItemTemplate = new DataTemplate(new CommentTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 
             // Until the steps are downloaded, the toolbar offers the download; CommandDownload
             // removes the item once it succeeds.

@@ -4,7 +4,7 @@ namespace EvleDor
 {
     public partial class RecipeDetailsPage : CustomContentPage
     {
-        private sealed partial class cc
+        private sealed partial class CommentTemplate
         {
             /// <summary>
             /// The elements above the template, nearest first, whose resources it may use.

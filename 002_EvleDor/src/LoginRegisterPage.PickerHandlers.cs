@@ -13,15 +13,15 @@ namespace EvleDor
         /// Losing focus here moves focus to the family-size field; posting to the main thread
         /// defers the Focus call until the current focus change has finished.
         /// </summary>
-        void amb(object sender, Xamarin.Forms.FocusEventArgs e)
+        void Handle_BirthdayUnfocused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             Device.BeginInvokeOnMainThread(()=>txtFamilySize.Focus());
         }
-        void amd(object sender, Xamarin.Forms.DateChangedEventArgs e)
+        void Handle_DateSelected(object sender, Xamarin.Forms.DateChangedEventArgs e)
         {
             this.vm.Birthday = e.NewDate;
         }
-        void ame(object sender, Xamarin.Forms.FocusEventArgs e)
+        void Handle_FamilySizeUnfocused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             Device.BeginInvokeOnMainThread(()=>txtLocation.Focus());
         }
@@ -29,7 +29,7 @@ namespace EvleDor
         /// Picker index 0 maps to a family size of 1, so nothing selected (-1) gives 0, which shows
         /// the placeholder text.
         /// </summary>
-        void amg(object sender, System.EventArgs e)
+        void Handle_FamilySizeSelected(object sender, System.EventArgs e)
         {
             this.vm.FamilySize = this.pickerFamilySize.SelectedIndex + 1;
         }

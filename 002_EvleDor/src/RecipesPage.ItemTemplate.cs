@@ -3,11 +3,9 @@ using Plugin.CurrentActivity;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace EvleDor
 {
-    [XamlFilePath("Pages/RecipesPage.xaml")]
     public partial class RecipesPage : CustomContentPage
     {
         /// <summary>
