@@ -290,7 +290,7 @@ namespace EvleDor
         {
             // The extension is called with a null service provider, so it must not need one to
             // resolve the key.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static T GetResource<T>(string key)

@@ -232,7 +232,7 @@ namespace EvleDor
         {
             // Passing null for the service provider only works if TranslateExtension never reads
             // it.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static string SegoeFont()

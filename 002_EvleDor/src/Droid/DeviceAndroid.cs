@@ -299,10 +299,7 @@ namespace EvleDor.Droid
         public void PairDevice(BluetoothDevice device)
         {
 
-            String action = string.Empty;
-            action =  BluetoothDevice.ActionPairingRequest;
-
-            Intent intent = new Intent(action);
+            Intent intent = new Intent(BluetoothDevice.ActionPairingRequest);
 
             intent.PutExtra(BluetoothDevice.ExtraDevice, device);
             // Pairing variant 0 is passed as is to the system pairing request.
