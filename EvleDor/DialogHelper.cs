@@ -384,22 +384,22 @@ namespace EvleDor
                 // frame and the label, but the frame has no image in it.
                 switch(tool)
                 {
-                    case 1:
+                    case (int)Tools.Butterfly:
                         imageTool.Source = ImageSource.FromFile("ic_butterfly.png");
                         break;
-                    case 2:
+                    case (int)Tools.Steamer:
                         imageTool.Source = ImageSource.FromFile("ic_steamer.png");
                         break;
-                    case 3:
+                    case (int)Tools.FilterBasket:
                         imageTool.Source = ImageSource.FromFile("ic_filter_basket.png");
                         break;
-                    case 4:
+                    case (int)Tools.Spatula:
                         imageTool.Source = ImageSource.FromFile("ic_spatula.png");
                         break;
-                    case 5:
+                    case (int)Tools.Kneading:
                         imageTool.Source = ImageSource.FromFile("ic_kneading_.png");
                         break;
-                    case 6:
+                    case (int)Tools.MeasuringCup:
                         imageTool.Source = ImageSource.FromFile("ic_measuring_cup.png");
                         break;
                     case 7:

@@ -749,17 +749,17 @@ namespace EvleDor
                 // Tool codes 1 to 7 map to images. Any other code shows no image.
                 switch (toolValue)
                 {
-                    case 1:
+                    case (int)Tools.Butterfly:
                         return ImageSource.FromFile("ic_butterfly.png");
-                    case 2:
+                    case (int)Tools.Steamer:
                         return ImageSource.FromFile("ic_steamer.png");
-                    case 3:
+                    case (int)Tools.FilterBasket:
                         return ImageSource.FromFile("ic_filter_basket.png");
-                    case 4:
+                    case (int)Tools.Spatula:
                         return ImageSource.FromFile("ic_spatula.png");
-                    case 5:
+                    case (int)Tools.Kneading:
                         return ImageSource.FromFile("ic_kneading_.png");
-                    case 6:
+                    case (int)Tools.MeasuringCup:
                         return ImageSource.FromFile("ic_measuring_cup.png");
                     case 7:
                         return ImageSource.FromFile("ic_4knife.png");
