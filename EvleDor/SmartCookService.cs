@@ -364,8 +364,7 @@ namespace EvleDor
             {
                 return false;
             }
-            var res = await Cooker.SendCommand(new byte[] { 1, 0 });
-            return res;
+            return await Cooker.SendCommand(new byte[] { 1, 0 });
         }
 
         /// <summary>
@@ -378,8 +377,7 @@ namespace EvleDor
                 return false;
             }
 
-            var res = await Cooker.SendCommand(new byte[] { 3, hour, minutes, seconds });
-            return res;
+            return await Cooker.SendCommand(new byte[] { 3, hour, minutes, seconds });
         }
 
         public async Task<bool> SetSpeed(byte speed)
@@ -389,8 +387,7 @@ namespace EvleDor
                 return false;
             }
 
-            var res = await Cooker.SendCommand(new byte[] { 4, speed });
-            return res;
+            return await Cooker.SendCommand(new byte[] { 4, speed });
         }
 
         public async Task<bool> SetTemperature(byte temperature)
@@ -400,8 +397,7 @@ namespace EvleDor
                 return false;
             }
 
-            var res = await Cooker.SendCommand(new byte[] { 5, temperature });
-            return res;
+            return await Cooker.SendCommand(new byte[] { 5, temperature });
         }
 
         public async Task<bool> SetPower(byte power)
@@ -411,8 +407,7 @@ namespace EvleDor
                 return false;
             }
 
-            var res = await Cooker.SendCommand(new byte[] { 6, power });
-            return res;
+            return await Cooker.SendCommand(new byte[] { 6, power });
         }
 
         /// <summary>
@@ -425,8 +420,7 @@ namespace EvleDor
                 return false;
             }
 
-            var res = await Cooker.SendCommand(new byte[] { 7, (byte)NewStatus });
-            return res;
+            return await Cooker.SendCommand(new byte[] { 7, (byte)NewStatus });
 
         }
 
@@ -437,8 +431,7 @@ namespace EvleDor
                 return false;
             }
 
-            var res = await Cooker.SendCommand(new byte[] { 8, program });
-            return res;
+            return await Cooker.SendCommand(new byte[] { 8, program });
         }
 
         public List<Program> Programs
