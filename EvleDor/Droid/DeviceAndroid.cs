@@ -64,7 +64,7 @@ namespace EvleDor.Droid
             // API 21 and above use BluetoothLeScanner with ScanCallBack; older versions use the
             // adapter's LeScan with LeScannCallBack. StartScan and StopScan branch on the same
             // level.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 BleScannerCallback = new ScanCallBack(this);
             }
@@ -162,16 +162,16 @@ namespace EvleDor.Droid
 
             // On API 23 to 30 a BLE scan returns no results with location off, so the network
             // provider is checked first; a throwing check counts as off.
-            if ((int)Build.VERSION.SdkInt >= 23 && (int)Build.VERSION.SdkInt < 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M && Build.VERSION.SdkInt < BuildVersionCodes.S)
             {
                 LocationManager service = (LocationManager)CrossCurrentActivity.Current.Activity.GetSystemService("location");
-                bool flag = false;
+                bool locationEnabled = false;
                 try
                 {
-                    flag = service.IsProviderEnabled("network");
+                    locationEnabled = service.IsProviderEnabled("network");
                 }
                 catch { }
-                if (!flag)
+                if (!locationEnabled)
                 {
                     MessagingCenter.Send<MessageBroadcaster, string>(MessageBroadcaster.Instance, "error", AppResources.MessageLocationOff);
                     return false;
@@ -193,7 +193,7 @@ namespace EvleDor.Droid
                 }
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var scanfilter = new ScanFilter.Builder();
                 scanfilter.SetServiceUuid(ParcelUuid.FromString(uuid));
@@ -241,7 +241,7 @@ namespace EvleDor.Droid
             if (!IsScanning)
                 return;
 
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 try
                 {

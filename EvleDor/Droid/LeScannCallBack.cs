@@ -31,9 +31,9 @@ namespace EvleDor.Droid
                 {
                     // The same device is reported many times per scan; only the first report adds
                     // it, so name and bond state are not refreshed later.
-                    var dav = _service.AvailableDevices.Where(d => d.Address == device.Address).FirstOrDefault();
+                    var knownDevice = _service.AvailableDevices.Where(d => d.Address == device.Address).FirstOrDefault();
 
-                    if (dav == null)
+                    if (knownDevice == null)
                     {
                         _service.AvailableDevices.Add(new TorratecDevice { Name = device.Name, Address = device.Address, IsPaired = device.BondState == Bond.Bonded });
                     }

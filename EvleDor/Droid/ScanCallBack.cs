@@ -48,9 +48,9 @@ namespace EvleDor.Droid {
 
                     // Duplicate adverts from one address are ignored, so each machine is listed
                     // once per scan.
-                    var dav = _service.AvailableDevices.Where(d => d.Address == result.Device.Address).FirstOrDefault();
+                    var knownDevice = _service.AvailableDevices.Where(d => d.Address == result.Device.Address).FirstOrDefault();
 
-                    if (dav == null)
+                    if (knownDevice == null)
                     {
                         _service.AvailableDevices.Add(new TorratecDevice { Name = result.Device.Name, Address = result.Device.Address, IsPaired = result.Device.BondState == Bond.Bonded });
                     }
