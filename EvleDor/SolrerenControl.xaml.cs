@@ -226,15 +226,20 @@ namespace EvleDor
             }
             else
             {
-                _isAnimating = false;
-                imgDialer.CancelAnimations();
+                StopAnimation();
             }
         }
+
+        void StopAnimation()
+        {
+            _isAnimating = false;
+            imgDialer.CancelAnimations();
+        }
+
         public void OnDisappearing()
         {
             // The dial stops turning while hidden; OnAppearing starts it again.
-            _isAnimating = false;
-            imgDialer.CancelAnimations();
+            StopAnimation();
 
             // Both "openpicker" subscriptions must be removed by their own argument types;
             // removing one leaves the other active.
